@@ -1,0 +1,144 @@
+using System.Collections.Generic;
+using System.Windows.Forms;
+
+namespace TerminalMonitorTool
+{
+    /// <summary>
+    /// Two-column grid of signal names and lamp images. Row order is the order of AddSignalGridRow
+    /// calls, with "empty_bit" names skipped.
+    /// </summary>
+    public class SignalGrid : UserControl
+    {
+        private string m_SigTableName;
+        public string SignalTableName
+        {
+            get { return m_SigTableName;}
+            set { m_SigTableName = value;}
+        }
+
+        private System.Windows.Forms.DataGridView m_DataGridView;
+        private System.Windows.Forms.DataGridViewTextBoxColumn SignalDefinition;
+        private System.Windows.Forms.DataGridViewImageColumn SignalStatus;
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        #region Windows Form Designer generated code
+
+        /// <summary>
+        /// Required method for Designer support - do not modify
+        /// the contents of this method with the code editor.
+        /// </summary>
+        private void InitializeComponent()
+        {
+            this.m_DataGridView = new System.Windows.Forms.DataGridView();
+            this.SignalDefinition = new System.Windows.Forms.DataGridViewTextBoxColumn();
+            this.SignalStatus = new System.Windows.Forms.DataGridViewImageColumn();
+            ((System.ComponentModel.ISupportInitialize)(this.m_DataGridView)).BeginInit();
+            this.SuspendLayout();
+            // 
+            // m_DataGridView
+            // 
+            this.m_DataGridView.AllowUserToAddRows = false;
+            this.m_DataGridView.AllowUserToDeleteRows = false;
+            this.m_DataGridView.AllowUserToResizeColumns = false;
+            this.m_DataGridView.AllowUserToResizeRows = false;
+            this.m_DataGridView.AutoSizeColumnsMode = System.Windows.Forms.DataGridViewAutoSizeColumnsMode.Fill;
+            this.m_DataGridView.ColumnHeadersHeightSizeMode = System.Windows.Forms.DataGridViewColumnHeadersHeightSizeMode.AutoSize;
+            this.m_DataGridView.Columns.AddRange(new System.Windows.Forms.DataGridViewColumn[] {
+            this.SignalDefinition,
+            this.SignalStatus});
+            this.m_DataGridView.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.m_DataGridView.ImeMode = System.Windows.Forms.ImeMode.Disable;
+            this.m_DataGridView.Location = new System.Drawing.Point(0, 0);
+            this.m_DataGridView.MultiSelect = false;
+            this.m_DataGridView.Name = "m_DataGridView";
+            this.m_DataGridView.ReadOnly = true;
+            this.m_DataGridView.RowHeadersVisible = false;
+            this.m_DataGridView.RowHeadersWidthSizeMode = System.Windows.Forms.DataGridViewRowHeadersWidthSizeMode.DisableResizing;
+            this.m_DataGridView.ScrollBars = System.Windows.Forms.ScrollBars.Vertical;
+            this.m_DataGridView.SelectionMode = System.Windows.Forms.DataGridViewSelectionMode.FullRowSelect;
+            this.m_DataGridView.Size = new System.Drawing.Size(374, 279);
+            this.m_DataGridView.TabIndex = 0;
+            // 
+            // SignalDefinition
+            // 
+            this.SignalDefinition.AutoSizeMode = System.Windows.Forms.DataGridViewAutoSizeColumnMode.Fill;
+            this.SignalDefinition.FillWeight = 164.467F;
+            this.SignalDefinition.HeaderText = "Сигнал";
+            this.SignalDefinition.Name = "SignalDefinition";
+            this.SignalDefinition.ReadOnly = true;
+            this.SignalDefinition.SortMode = System.Windows.Forms.DataGridViewColumnSortMode.NotSortable;
+            // 
+            // SignalStatus
+            // 
+            this.SignalStatus.FillWeight = 35.53299F;
+            this.SignalStatus.HeaderText = "Состояние";
+            this.SignalStatus.Name = "SignalStatus";
+            this.SignalStatus.ReadOnly = true;
+            // 
+            // SignalGrid
+            // 
+            this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.Controls.Add(this.m_DataGridView);
+            this.Name = "SignalGrid";
+            this.Size = new System.Drawing.Size(374, 279);
+            ((System.ComponentModel.ISupportInitialize)(this.m_DataGridView)).EndInit();
+            this.ResumeLayout(false);
+
+        }
+
+        #endregion
+
+        private System.ComponentModel.IContainer components = null;
+
+        public SignalGrid()
+        {
+            InitializeComponent();
+        }
+
+        public void AddSignalGridRow(string SignalName)
+        {
+            // Spacer bits get no row, which is why callers subtract skipped spacers when mapping
+            // bits to rows.
+            if (SignalName != "empty_bit")
+            {
+                int _RowIndex = m_DataGridView.Rows.Count;
+                m_DataGridView.Rows.Add();
+                m_DataGridView.Rows[_RowIndex].Cells["SignalDefinition"].Value = SignalName;
+                // A new row shows the undefined lamp until the first valid read.
+                m_DataGridView.Rows[_RowIndex].Cells["SignalStatus"].Value = TerminalMonitorTool.Properties.Resources.LED_indef;
+            }
+        }
+
+        /// <summary>
+        /// Used when a read is flagged invalid, so stale on/off states are not left on screen.
+        /// </summary>
+        public void SetAllSignalsToUnknownState()
+        {
+            for (int i = 0; i < m_DataGridView.Rows.Count; i++)
+            {
+                m_DataGridView.Rows[i].Cells["SignalStatus"].Value = TerminalMonitorTool.Properties.Resources.LED_indef;
+            }
+        }
+
+        /// <summary>
+        /// SignalIndex is a row index after spacers are removed. An index past the last row throws.
+        /// </summary>
+        public void SetSignalStatus(int SignalIndex,bool IsActive)
+        {
+            if (IsActive)
+                m_DataGridView.Rows[SignalIndex].Cells["SignalStatus"].Value = TerminalMonitorTool.Properties.Resources.LED_on;
+            else
+                m_DataGridView.Rows[SignalIndex].Cells["SignalStatus"].Value = TerminalMonitorTool.Properties.Resources.LED_off;
+
+        }
+    }
+}
