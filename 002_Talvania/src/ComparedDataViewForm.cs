@@ -2,7 +2,7 @@ namespace Talvania
 {
     using System.Windows.Forms;
     using System.Drawing;
-    using ModbusCore;
+    using ModbusCoreNS;
 
     // Shows the settings that differ between a file and the device.
     public class ComparedDataViewForm : Form

@@ -12,6 +12,7 @@ using System.Globalization;
 using PortTransfer;
 using DDBInterface;
 using ModbusCoreNS;
+using Ut = DDBInterface.DataConversionUtils;
 
 
 

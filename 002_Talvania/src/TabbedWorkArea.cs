@@ -43,8 +43,10 @@ namespace Talvania
 
 		public TabbedWorkArea ()
 		{
-			InitializeComponent ();
+			// The list exists before InitializeComponent, because layout scaling can raise the
+			// strip's Resize handler, which reads it.
 			m_DataPageList = new List<DataPageView> ();
+			InitializeComponent ();
 			m_Tabs_X_Origin = 0;
 		}
 
