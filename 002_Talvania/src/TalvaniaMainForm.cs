@@ -229,9 +229,9 @@ namespace Talvania
 
 		private void RemoveAllPluginActivators()
 		{
-			// Only items beyond the first four in the Tools menu are treated as plug-in entries.
+			// Only items beyond the first one ("Связь") in the Tools menu are plug-in entries.
 			// The loop walks from the end, so each RemoveAt leaves the remaining indices valid.
-			for (int i = m_ToolStripMenuItem_Tools.DropDownItems.Count; i > 4; i--)
+			for (int i = m_ToolStripMenuItem_Tools.DropDownItems.Count; i > 1; i--)
 			{
 				m_ToolStripMenuItem_Tools.DropDownItems.RemoveAt(i-1);
 			}
