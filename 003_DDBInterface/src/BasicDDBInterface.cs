@@ -728,7 +728,8 @@ namespace DDBInterface
       }
 
       /// <summary>
-      /// Without a value list in Frmt the name index is register plus Fpar1; with a list it is the
+      /// Without a value list in Frmt the name index is register minus Fpar1 (EnumDown writes index
+      /// plus Fpar1); with a list it is the
       /// position of the register value in that list.
       /// </summary>
       private string EnumUp(string Addr, 
@@ -761,7 +762,7 @@ namespace DDBInterface
                throw new DeviceCommunicationException("ошибка базы данных устройства, Fpar1: " + Fpar1);
             }
 
-            index = (int)reg_Value + F1;
+            index = (int)reg_Value - F1;
 
          }
          else
