@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Microsoft.Win32;
 
@@ -11,9 +12,9 @@ namespace Talvania.Tests
 {
     /// <summary>
     /// Answers the modal windows that the code under test opens on the test's thread: every
-    /// 50 ms each open form other than those present at the start is shown to the answer
-    /// function, and closed with the result it returns (None leaves it open).
-    /// Seen records each window once as "caption: text".
+    /// 50 ms each new modal form is handed, from the message loop, to the answer function, and
+    /// closed with the result it returns (None leaves it open, e.g. after clicking a button).
+    /// Seen records each window as "caption: text".
     /// </summary>
     sealed class Dialogs : IDisposable
     {
@@ -33,19 +34,21 @@ namespace Talvania.Tests
 
         private void Look()
         {
-            foreach (Form f in new List<Form>(EnumerateForms()))
+            List<Form> open = new List<Form>();
+            foreach (Form f in Application.OpenForms) open.Add(f);
+            foreach (Form f in open)
             {
                 if (m_Known.Contains(f) || !f.Visible || !f.Modal) continue;
-                string text = TextOf(f);
-                if (!Seen.Contains(f.Text + ": " + text)) Seen.Add(f.Text + ": " + text);
-                DialogResult result = m_Answer(f, text);
-                if (result != DialogResult.None) f.DialogResult = result;
+                m_Known.Add(f);
+                Form form = f;
+                string text = TextOf(form);
+                Seen.Add(form.Text + ": " + text);
+                form.BeginInvoke((Action)delegate
+                {
+                    DialogResult result = m_Answer(form, text);
+                    if (result != DialogResult.None) form.DialogResult = result;
+                });
             }
-        }
-
-        private static IEnumerable<Form> EnumerateForms()
-        {
-            foreach (Form f in Application.OpenForms) yield return f;
         }
 
         /// <summary>Mono's message box draws its text itself; other windows show their controls' texts.</summary>
@@ -64,13 +67,24 @@ namespace Talvania.Tests
         }
     }
 
-    /// <summary>The test's own Mono registry, where the serial ports of the machine are listed.</summary>
+    /// <summary>
+    /// The machine as the program sees it: the test's own Mono registry, where the serial ports
+    /// are listed, and the program's own folder (bin/app) as its start-up path, where it finds
+    /// Lib\DataModels.
+    /// </summary>
     static class TestMachine
     {
+        public static readonly string Repo = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", ".."));
+        public static readonly string AppFolder = Path.Combine(Repo, "bin", "app");
+
+        [DllImport("__Internal")]
+        private static extern int mono_runtime_set_main_args(int argc, string[] argv);
+
         static TestMachine()
         {
             string dir = Path.Combine(Path.GetTempPath(), "talvania-tests-registry-" + System.Diagnostics.Process.GetCurrentProcess().Id);
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", dir);
+            mono_runtime_set_main_args(1, new[] { Path.Combine(AppFolder, "Talvania.exe") });
         }
 
         public static void SetSerialPorts(params string[] ports)

@@ -1,0 +1,107 @@
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+
+namespace Talvania.Tests
+{
+    /// <summary>Drives the main window as a user does: menus, the toolbox tree, page tabs.</summary>
+    static class App
+    {
+        public static TalvaniaMainForm Start()
+        {
+            TalvaniaMainForm form = new TalvaniaMainForm();
+            form.Show();
+            Application.DoEvents();
+            return form;
+        }
+
+        public static ToolStripMenuItem MenuItem(Form form, params string[] path)
+        {
+            ToolStripItemCollection items = form.MainMenuStrip.Items;
+            ToolStripMenuItem item = null;
+            foreach (string text in path)
+            {
+                item = items.OfType<ToolStripMenuItem>().Single(i => i.Text == text);
+                items = item.DropDownItems;
+            }
+            return item;
+        }
+
+        public static T Private<T>(object target, string field)
+        {
+            return (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+        }
+
+        public static MainFrameClientArea ClientArea(Form form)
+        {
+            return form.Controls.OfType<MainFrameClientArea>().Single();
+        }
+
+        public static Document Document(TalvaniaMainForm form)
+        {
+            return Private<Document>(form, "m_Document");
+        }
+
+        public static TreeView Tree(TalvaniaMainForm form)
+        {
+            return Private<TreeView>(ClientArea(form).m_ToolBoxPanel, "m_ToolBoxTreeView");
+        }
+
+        /// <summary>The tree as "text[child, child]" lines, depth first.</summary>
+        public static string TreeText(TreeNodeCollection nodes)
+        {
+            return string.Join(", ", nodes.Cast<TreeNode>().Select(n => n.Text + (n.Nodes.Count > 0 ? "[" + TreeText(n.Nodes) + "]" : "")));
+        }
+
+        /// <summary>Double-clicks the tree node found by its full name (nodeID), as a user does.</summary>
+        public static void DoubleClickNode(TalvaniaMainForm form, string name)
+        {
+            ToolBoxPanel panel = ClientArea(form).m_ToolBoxPanel;
+            TreeNode node = Tree(form).Nodes.Find(name, true).Single();
+            panel.GetType().GetMethod("ToolBoxTreeView_NodeMouseDoubleClick", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(panel, new object[] { Tree(form), new TreeNodeMouseClickEventArgs(node, MouseButtons.Left, 2, 0, 0) });
+        }
+
+        public static TabbedWorkArea Tabs(Form form)
+        {
+            return ClientArea(form).m_TabbedWorkArea;
+        }
+
+        public static DataGridView Grid(DataPageView page)
+        {
+            return page.DataPagePanel.Controls.OfType<DataView>().Single().m_DataGridView;
+        }
+
+        /// <summary>The page's shown cells of one column: 1 name, 2 value, 3 unit, 4 legend.</summary>
+        public static string[] Column(DataPageView page, int column)
+        {
+            return Grid(page).Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells[column].Value).ToArray();
+        }
+
+        public static string[] Values(DataTable table)
+        {
+            return table.Rows.Cast<DataRow>().Select(r => (string)r["Value"]).ToArray();
+        }
+
+        /// <summary>"Новый", no auto-detection, and the model chosen by its line in the chooser; returns the chooser's lines.</summary>
+        public static List<string> NewDocument(TalvaniaMainForm form, string model)
+        {
+            List<string> listed = new List<string>();
+            using (new Dialogs((f, text) =>
+            {
+                if (text.Contains("автоматическое определение")) return DialogResult.No;
+                if (text.Contains("закрыть текущий документ")) return DialogResult.OK;
+                if (!(f is DataModelChooseDialog)) return DialogResult.Cancel;
+                ListView list = f.Controls.OfType<ListView>().Single();
+                listed.AddRange(list.Items.Cast<ListViewItem>().Select(i => i.Text));
+                list.Items.Cast<ListViewItem>().Single(i => i.Text == model).Selected = true;
+                f.Controls.OfType<Button>().Single(b => b.Text == "Выбрать").PerformClick();
+                return DialogResult.None;
+            }))
+                MenuItem(form, "Файл уставок", "Новый").PerformClick();
+            return listed;
+        }
+    }
+}

@@ -1,0 +1,65 @@
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+namespace Talvania.Tests
+{
+    public class NewDocumentTests
+    {
+        [Fact]
+        public void ManualChoiceListsBothModelsAndOpensEachWithItsTree()
+        {
+            using (new Device())
+            using (TalvaniaMainForm form = App.Start())
+            {
+                Assert.Equal(new[] { "РЗ-100 версия 1.20", "РЗ-50 версия 1.00" },
+                    App.NewDocument(form, "РЗ-100 версия 1.20").OrderBy(s => s));
+                Assert.Equal("РЗ-100[гр1[МТЗ, Логика], гр2[МТЗ, Логика], Конфигурация]", App.TreeText(App.Tree(form).Nodes));
+
+                App.NewDocument(form, "РЗ-50 версия 1.00");
+                Assert.Equal("РЗ-50[Уставки]", App.TreeText(App.Tree(form).Nodes));
+            }
+        }
+
+        [Fact]
+        public void AutoDetectionShowsTheDeviceVersionAndOpensItsModel()
+        {
+            using (Device device = new Device())
+            using (TalvaniaMainForm form = App.Start())
+            using (Dialogs dialogs = new Dialogs((f, text) => DialogResult.Yes))
+            {
+                App.MenuItem(form, "Файл уставок", "Новый").PerformClick();
+                Assert.Equal(new[] {
+                    ": Произвести автоматическое определение версии подключенного устройства?",
+                    ": Версия подключенного устройства - РЗ-100 v1.20        \nпродолжить работу с этой версией устройства" }, dialogs.Seen);
+                Assert.Equal("РЗ-100", App.Tree(form).Nodes[0].Text);
+                Assert.Equal("Пользовательская логика", App.MenuItem(form, "Инструменты").DropDownItems[1].Text);
+            }
+        }
+
+        [Fact]
+        public void AutoDetectionReportsAnUnknownVersionAndASilentDevice()
+        {
+            string image = Path.GetTempFileName();
+            File.WriteAllText(image, "<device><text addr=\"0\">РЗ-999 v9.99        </text></device>");
+            try
+            {
+                foreach (string answer in new[] { image, null })
+                    using (new Device(answer))
+                    using (TalvaniaMainForm form = App.Start())
+                    using (Dialogs dialogs = new Dialogs((f, text) => DialogResult.Yes))
+                    {
+                        App.MenuItem(form, "Файл уставок", "Новый").PerformClick();
+                        Assert.Equal("ошибка: " + (answer != null ? "Модель данных для версии подключенного устройства отсутствует" : "невозможно инициализировать связь"),
+                            dialogs.Seen[1]);
+                        Assert.Empty(App.Tree(form).Nodes);
+                    }
+            }
+            finally
+            {
+                File.Delete(image);
+            }
+        }
+    }
+}
