@@ -291,10 +291,10 @@ namespace Talvania
 
 		public void ReadUserSignalsFromDataSet(DataSet dataSet)
 		{ 
-			int start = m_LogSigDB.m_SigAr.Length - m_LogSigDB.m_UserSigNum;
+			// A model without a SignalDB has no signal array and no user signals: nothing is read.
 			DataTable userSigTable = dataSet.Tables[cs_TN_UserLogSigNames];
 			for (int i = 0; i < m_LogSigDB.m_UserSigNum; i++) 
-				m_LogSigDB.m_SigAr[start + i] = (string)userSigTable.Rows[i][0];
+				m_LogSigDB.m_SigAr[m_LogSigDB.m_SigAr.Length - m_LogSigDB.m_UserSigNum + i] = (string)userSigTable.Rows[i][0];
 		}
 		
 
