@@ -31,7 +31,41 @@ namespace Talvania.Tests
 
         public static T Private<T>(object target, string field)
         {
-            return (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+            for (System.Type type = target.GetType(); ; type = type.BaseType)
+            {
+                FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+                if (info != null) return (T)info.GetValue(target);
+            }
+        }
+
+        /// <summary>Mono's file dialog is a form owned by the FileDialog: types the file name and presses Open or Save.</summary>
+        public static void ChooseFile(Form form, string path)
+        {
+            object dialog = Private<object>(form, "owner");
+            Private<ComboBox>(dialog, "fileNameComboBox").Text = path;
+            Private<Button>(dialog, "openSaveButton").PerformClick();
+        }
+
+        /// <summary>Double-clicks a row of the page's grid, as a user does to edit it.</summary>
+        public static void DoubleClickRow(DataPageView page, int row)
+        {
+            DataGridView grid = Grid(page);
+            grid.ClearSelection();
+            grid.Rows[row].Selected = true;
+            typeof(DataGridView).GetMethod("OnCellDoubleClick", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(grid, new object[] { new DataGridViewCellEventArgs(1, row) });
+        }
+
+        /// <summary>Pumps the window's messages until the condition holds or the time is up.</summary>
+        public static bool WaitFor(System.Func<bool> condition, int milliseconds)
+        {
+            for (int waited = 0; !condition(); waited += 20)
+            {
+                if (waited > milliseconds) return false;
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(20);
+            }
+            return true;
         }
 
         public static MainFrameClientArea ClientArea(Form form)

@@ -78,9 +78,15 @@ namespace Talvania.Tests
             return writes;
         }
 
-        public void Dispose()
+        /// <summary>The device stops answering; the link stays.</summary>
+        public void Stop()
         {
             if (m_StandIn != null && !m_StandIn.HasExited) m_StandIn.Kill();
+        }
+
+        public void Dispose()
+        {
+            Stop();
             Link.Dispose();
         }
     }
