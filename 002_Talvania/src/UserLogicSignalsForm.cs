@@ -108,7 +108,8 @@ namespace Talvania
 					if (modules != null)
 					{
                         NewSigDB = OldSigDB.Clone();
-						NewSigDB.m_SigAr = compileCore.GetDecompiledPublicNames();
+						// The file's public names are the user signals: the last m_UserSigNum names.
+						Array.Copy(compileCore.GetDecompiledPublicNames(), 0, NewSigDB.m_SigAr, NewSigDB.m_SigAr.Length - NewSigDB.m_UserSigNum, NewSigDB.m_UserSigNum);
 						FillListBox();
 					}
 				}
