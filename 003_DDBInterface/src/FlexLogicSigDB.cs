@@ -52,8 +52,8 @@ namespace DDBInterface
     }
 
     /// <summary>
-    /// Shallow copy: the arrays are shared with the original, so changing an element in one
-    /// instance shows in the other.
+    /// The signal names are copied, so names changed in the copy leave the original's as they
+    /// were; the group arrays are shared.
     /// </summary>
     public FlexLogicSigDB Clone()
     {
@@ -61,7 +61,7 @@ namespace DDBInterface
       Copy.m_UserSigNum = this.m_UserSigNum;
       Copy.m_SigGrSizeAr = this.m_SigGrSizeAr;
       Copy.m_SigGrStartAr = this.m_SigGrStartAr;
-      Copy.m_SigAr = this.m_SigAr;
+      Copy.m_SigAr = (string[])this.m_SigAr.Clone();
       Copy.m_GrAr = this.m_GrAr;
       return Copy;
     }
