@@ -1,6 +1,6 @@
 using System.Windows.Forms;
 using DDBInterface;
-using ModbusCore;
+using ModbusCoreNS;
 
 namespace PluginEventHandler_v140
 {

@@ -567,7 +567,7 @@ namespace PluginEventHandler_v_123_124
                 }
 
                 byte[] EventDataBuffer = new byte[m_EventRequestDataLength];
-                if (!m_ModbusCore.ReadPointedInformation(m_SlaveAddress, m_EventRegAddr, out EventDataBuffer, 0x03))
+                if (!m_ModbusCore.ReadPointedInformation(m_SlaveAddress, m_EventRegAddr, ref EventDataBuffer, 0x03))
                 {
                     m_ModbusCore.PortClose();
                     throw new DeviceCommunicationException("ошибка чтения данных из устройства");
@@ -617,7 +617,7 @@ namespace PluginEventHandler_v_123_124
                 }
 
                 byte[] EventDataBuffer = new byte[m_EventRequestDataLength];
-                if (!m_ModbusCore.ReadPointedInformation(m_SlaveAddress, m_EventRegAddr, out EventDataBuffer, 0x03))
+                if (!m_ModbusCore.ReadPointedInformation(m_SlaveAddress, m_EventRegAddr, ref EventDataBuffer, 0x03))
                 {
                     m_ModbusCore.PortClose();
                     throw new DeviceCommunicationException("ошибка чтения записи о событии");
