@@ -11,6 +11,7 @@ using System.IO;
 using DDBInterface;
 using ModbusCoreNS;
 using Talvania;
+using Ut = DDBInterface.DataConversionUtils;
 
 namespace PluginEventHandler_v140
 {
@@ -564,11 +565,11 @@ namespace PluginEventHandler_v140
         // Норммализация углов  В ВЫПИСКАХ УГЛЫ НЕ ПРИВЕДЕНЫ К ДИАПАЗОНУ 0-360 или 0-(360*k-1)
         private void NormalizeRelativePhases(UInt16[] PhAr, double Ph_K_Imid)
         {
-            // The base channel is itself rewritten to 0 partway through the loop. Channels after
-            // BaseAnChanIndex are therefore measured against 0, which equals the unchanged
-            // absolute phase.
+            // The reference is taken before the loop, because the base channel itself becomes 0
+            // in it; every channel is measured against the base channel's phase as read.
+            UInt16 RefPh = PhAr[BaseAnChanIndex];
             for (int i = 0; i < PhAr.Length; i++)
-                PhAr[i] = GetRelativePhase(PhAr[i], PhAr[BaseAnChanIndex], Ph_K_Imid);
+                PhAr[i] = GetRelativePhase(PhAr[i], RefPh, Ph_K_Imid);
         }
 
 
@@ -586,9 +587,11 @@ namespace PluginEventHandler_v140
             }
 
             EvStruct StrEvD = new EvStruct(RawData, m_ModbusCore);
-            // All channels are normalized with the phase factor of channel 0, so this assumes
-            // every channel shares the same angle scale.
-            NormalizeRelativePhases(StrEvD.PhAr, AnChPropAr[0].Ph_K_Imid); // Нормализация углов
+            // With RelativePhases "+" the angles are made relative to BaseChanIndex, otherwise they
+            // stay absolute as read. All channels are normalized with the phase factor of channel
+            // 0, so this assumes every channel shares the same angle scale.
+            if (fRelPhase)
+                NormalizeRelativePhases(StrEvD.PhAr, AnChPropAr[0].Ph_K_Imid); // Нормализация углов
 
             // Время и дата получаются как число UnixSecund - может содержать ошибки
             string DateTimeStr = Ut.GetDateAndTime(StrEvD.UnixSec, StrEvD.Ms);
