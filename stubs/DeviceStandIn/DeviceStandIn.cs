@@ -9,7 +9,8 @@
 // The memory map, as the image declares it:
 //   <regs addr="A">w0 w1 ...</regs>       plain holding registers A, A+1, ...
 //   <text addr="A">...</text>              plain registers holding code page 1251 text, high byte first
-//   <bank name="N">hex bytes, <text size="S">...</text></bank>   a data bank (text padded with spaces)
+//   <bank name="N" size="L">hex bytes, <text size="S">...</text></bank>
+//                                          a data bank (text padded with spaces, the bank with zeros to L)
 //   <window addr="A" size="K" bank="N" base="B" select="R*S ..."/>
 //       registers A..A+K-1 read and write bank N from byte B + sum(register R * S)
 //   <pointed addr="A" bytes="L"/>          a fn-4 read at A answers L bytes, whatever count was asked
@@ -90,6 +91,7 @@ namespace DeviceStandIn
                             if (c is XmlText) foreach (string b in Words(c.Value)) bank.Add((byte)Convert.ToInt32(b, 16));
                             if (c is XmlElement) bank.AddRange(s_Cp1251.GetBytes(c.InnerText.PadRight(Attr((XmlElement)c, "size", 0))));
                         }
+                        while (bank.Count < Attr(e, "size", 0)) bank.Add(0);
                         m_Banks[e.GetAttribute("name")] = bank.ToArray();
                         break;
                     case "window":

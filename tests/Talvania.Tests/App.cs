@@ -56,6 +56,53 @@ namespace Talvania.Tests
                 .Invoke(grid, new object[] { new DataGridViewCellEventArgs(1, row) });
         }
 
+        /// <summary>All controls of a type inside the control, depth first.</summary>
+        public static List<T> All<T>(Control parent) where T : Control
+        {
+            List<T> found = new List<T>();
+            foreach (Control child in parent.Controls)
+            {
+                if (child is T) found.Add((T)child);
+                found.AddRange(All<T>(child));
+            }
+            return found;
+        }
+
+        /// <summary>The grid's rows as their cells' texts joined with " | ".</summary>
+        public static string[] Rows(DataGridView grid)
+        {
+            return grid.Rows.Cast<DataGridViewRow>().Select(r => string.Join(" | ", r.Cells.Cast<DataGridViewCell>().Select(c => c.Value))).ToArray();
+        }
+
+        public static void Click(Control form, string button)
+        {
+            All<Button>(form).Single(b => b.Text == button).PerformClick();
+        }
+
+        /// <summary>
+        /// Инструменты → the tool: the work runs on the tool's window, which is closed after it.
+        /// Message boxes are answered OK and returned, with the file dialogs' choices taken in turn
+        /// from files.
+        /// </summary>
+        public static List<string> RunTool(TalvaniaMainForm form, string tool, System.Action<Form> work, params string[] files)
+        {
+            Queue<string> choices = new Queue<string>(files);
+            List<string> messages = new List<string>();
+            using (Dialogs dialogs = new Dialogs((f, text) =>
+            {
+                if (f.GetType().Name == "DialogForm") { ChooseFile(f, choices.Dequeue()); return DialogResult.None; }
+                if (f.GetType().Namespace == "Talvania" || f.GetType().Namespace.StartsWith("System")) return DialogResult.OK;
+                work(f);
+                f.Close();
+                return DialogResult.None;
+            }))
+            {
+                MenuItem(form, "Инструменты", tool).PerformClick();
+                messages.AddRange(dialogs.Seen.Where(s => s.StartsWith("ошибка") || s.StartsWith(": ")));
+            }
+            return messages;
+        }
+
         /// <summary>Pumps the window's messages until the condition holds or the time is up.</summary>
         public static bool WaitFor(System.Func<bool> condition, int milliseconds)
         {

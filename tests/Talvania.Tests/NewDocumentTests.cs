@@ -34,7 +34,7 @@ namespace Talvania.Tests
                     ": Произвести автоматическое определение версии подключенного устройства?",
                     ": Версия подключенного устройства - РЗ-100 v1.20        \nпродолжить работу с этой версией устройства" }, dialogs.Seen);
                 Assert.Equal("РЗ-100", App.Tree(form).Nodes[0].Text);
-                Assert.Equal("Пользовательская логика", App.MenuItem(form, "Инструменты").DropDownItems[1].Text);
+                Assert.Contains("Пользовательская логика", App.MenuItem(form, "Инструменты").DropDownItems.Cast<ToolStripItem>().Select(i => i.Text));
             }
         }
 

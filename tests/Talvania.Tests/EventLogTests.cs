@@ -1,0 +1,170 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using System.Xml;
+using Xunit;
+
+namespace Talvania.Tests
+{
+    public class EventLogTests
+    {
+        /// <summary>"из устройства", waiting until the read ends; returns each grid's rows.</summary>
+        private static List<string[]> ReadFromDevice(Form tool, List<int> progressMaximum = null)
+        {
+            App.Click(tool, "из устройства");
+            Button read = App.All<Button>(tool).Single(b => b.Text == "из устройства");
+            Assert.True(App.WaitFor(() => read.Enabled, 20000));
+            if (progressMaximum != null) progressMaximum.Add(App.All<ProgressBar>(tool).Single().Maximum);
+            return App.All<DataGridView>(tool).Select(App.Rows).ToList();
+        }
+
+        private static List<string[]> Read(string tool, List<string> messages = null)
+        {
+            List<string[]> grids = null;
+            using (new Device())
+            using (TalvaniaMainForm form = App.Start())
+            {
+                App.NewDocument(form, "РЗ-100 версия 1.20");
+                List<string> shown = App.RunTool(form, tool, f => grids = ReadFromDevice(f));
+                if (messages != null) messages.AddRange(shown);
+            }
+            return grids;
+        }
+
+        [Fact]
+        public void JournalDecodesBytesTimeKeyedCausesAndScaledCurrent_SavesAndLoadsItsFile()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "talvania-" + Guid.NewGuid().ToString("N") + ".evt");
+            string[] expected = {
+                "05/20/2026,23:59:59 | Внешнее отключение | 0.00",
+                "04/01/2026,12:00:00 | ЗМН | 1500.00",
+                "03/15/2026,08:05:09 | МТЗ | 300.00" };
+            try
+            {
+                using (new Device())
+                using (TalvaniaMainForm form = App.Start())
+                {
+                    App.NewDocument(form, "РЗ-100 версия 1.20");
+                    string[] loaded = null;
+                    List<int> maximum = new List<int>();
+                    App.RunTool(form, "Журнал событий", f =>
+                    {
+                        Assert.Equal(expected, ReadFromDevice(f, maximum).Single());
+                        App.Click(f, "Сохранить");
+                    }, file);
+                    Assert.Equal(new[] { 5 }, maximum);
+                    App.RunTool(form, "Журнал событий", f =>
+                    {
+                        App.Click(f, "из файла");
+                        loaded = App.Rows(App.All<DataGridView>(f).Single());
+                    }, file);
+                    Assert.Equal(expected, loaded);
+                }
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void JournalWithUnixTimeDecodesTheSameEvents()
+        {
+            Assert.Equal(new[] {
+                "05/20/2026,23:59:59 | Внешнее отключение | 0.00",
+                "04/01/2026,12:00:00 | ЗМН | 1500.00",
+                "03/15/2026,08:05:09 | МТЗ | 300.00" }, Read("Журнал событий (Unix)").Single());
+        }
+
+        [Fact]
+        public void Journal123DecodesMillisecondsFaultUnitsRelaysAndInputMask()
+        {
+            string[] expected = {
+                "20/05/26,23:59:59.007 | Срабатывание реле | RL3 | 0000 0001",
+                "01/04/26,12:00:00.500 | Пуск АПВ | ------ | 0000 0000",
+                "15/03/26,08:05:09.120 | МТЗ | 300.00 А | 1010 0000" };
+            Assert.Equal(expected, Read("Журнал событий v1.23").Single());
+            Assert.Equal(expected, Read("Журнал событий v1.23 (Unix)").Single());
+        }
+
+        // The channels Ia, Ib, Ic, 3I0, Ua, Ub, Uc, 3U0 of the two kinds of records in the image:
+        // magnitude × factor × ratio, angle against Ua (BaseChanIndex 4); 3I0 and 3U0 are under their
+        // thresholds.
+        private const string s_Fault = "500.000          20.00 ˚ | 480.000          260.00 ˚ | 490.000          140.00 ˚ | 0.000          - ˚ | 577.000          0.00 ˚ | 570.000          240.00 ˚ | 575.000          120.00 ˚ | 0.000          - ˚";
+        private const string s_Even = "1000.000          0.00 ˚ | 1000.000          120.00 ˚ | 1000.000          240.00 ˚ | 0.000          - ˚ | 1000.000          0.00 ˚ | 1000.000          120.00 ˚ | 1000.000          240.00 ˚ | 0.000          - ˚";
+
+        [Fact]
+        public void EventsAndFailsTabsShowValuesRelativeAnglesMasksAndCauseSignals()
+        {
+            List<string[]> grids = Read("События и аварии");
+            Assert.Equal(new[] {
+                "20/05/26,23:59:59.007 | Срабатывание ЗМН | " + s_Even + " | 11111111 | 1111 | ----",
+                "01/04/26,12:00:00.500 | Логика пуска     | " + s_Even + " | 00000000 | 0000 | ΔT=250 мс",
+                "15/03/26,08:05:09.120 | Срабатывание МТЗ | " + s_Fault + " | 10100000 | 0100 | ΔT=00:00:01.500" }, grids[0]);
+            Assert.Equal(new[] {
+                "01/04/26,12:00:00.500 | Срабатывание ЗМН | " + s_Even + " | 01000000 | 0100",
+                "15/03/26,08:05:09.120 | Срабатывание МТЗ | " + s_Fault + " | 10000000 | 1000" }, grids[1]);
+        }
+
+        [Fact]
+        public void WithoutRelativePhasesTheAnglesStayAsRead()
+        {
+            List<string[]> grids = null;
+            using (new Device())
+            using (TalvaniaMainForm form = App.Start())
+            {
+                App.NewDocument(form, "РЗ-100 версия 1.20");
+                App.Document(form).m_PluginPropetryTablesList["События и аварии"].ChildNodes[1].Attributes["RelativePhases"].Value = "-";
+                App.RunTool(form, "События и аварии", f => grids = ReadFromDevice(f));
+            }
+            Assert.Equal("15/03/26,08:05:09.120 | Срабатывание МТЗ | 500.000          30.00 ˚ | 480.000          270.00 ˚ | 490.000          150.00 ˚ | 0.000          - ˚ | " +
+                "577.000          10.00 ˚ | 570.000          250.00 ˚ | 575.000          130.00 ˚ | 0.000          - ˚ | 10000000 | 1000", grids[1][1]);
+        }
+
+        [Fact]
+        public void CancelStopsTheReadAndFreesThePortForTheMainWindow()
+        {
+            using (new Device())
+            using (TalvaniaMainForm form = App.Start())
+            {
+                App.NewDocument(form, "РЗ-100 версия 1.20");
+                int rows = -1;
+                App.RunTool(form, "Журнал событий (Unix)", f =>
+                {
+                    App.Click(f, "из устройства");
+                    ProgressBar progress = App.All<ProgressBar>(f).Single();
+                    Assert.True(App.WaitFor(() => progress.Value > 0, 10000));
+                    App.Click(f, "Отмена");
+                    Button read = App.All<Button>(f).Single(b => b.Text == "из устройства");
+                    Assert.True(App.WaitFor(() => read.Enabled, 20000));
+                    rows = App.All<DataGridView>(f).Single().Rows.Count;
+                });
+                Assert.Equal(0, rows);
+
+                App.DoubleClickNode(form, "Конфигурация");
+                using (new Dialogs((f, text) => DialogResult.OK))
+                    App.MenuItem(form, "Уставки устройства", "Скачать текущую вкладку").PerformClick();
+                Assert.Equal(new[] { "1", "500" }, App.Column(App.Tabs(form).CurrentDataPage, 2));
+            }
+        }
+
+        [Fact]
+        public void WithNoDeviceAnsweringTheToolsShowTheCommunicationError()
+        {
+            using (Device device = new Device())
+            using (TalvaniaMainForm form = App.Start())
+            {
+                App.NewDocument(form, "РЗ-100 версия 1.20");
+                device.Stop();
+                Assert.Equal(new[] { "ошибка: невозможно инициализировать связь", "ошибка: ошибка чтения из данных из устройства" },
+                    App.RunTool(form, "Журнал событий", f => ReadFromDevice(f)));
+                bool enabled = true;
+                Assert.Equal(new[] { "ошибка: невозможно инициализировать связь", "ошибка: невозможно инициализировать связь" },
+                    App.RunTool(form, "События и аварии", f => enabled = App.All<Button>(f).Single(b => b.Text == "из устройства").Enabled));
+                Assert.False(enabled);
+            }
+        }
+    }
+}
