@@ -129,8 +129,7 @@ namespace PluginRecReader01
         /// <param name="RecIndex">индекс осциллограммы</param>
         void DDBInterface.IRecordReader.ReadRecordData(ushort RecIndex)
         {
-            // The response buffer is only a placeholder. ReadPointedInformation replaces it
-            // through the out parameter.
+            // The response buffer is filled in place by ReadPointedInformation for each paragraph.
             byte[] Response = new byte[m_ResponceDataLength];
             string DateAndTimeBeforevalue;
 
@@ -172,7 +171,7 @@ namespace PluginRecReader01
                         throw new DeviceCommunicationException("ошибка записи в регистр, адрес: " + m_ParagraphSetRegAddr.ToString());
                     }
                     //Запрос записи из областина 124 байта
-                    Success = m_ModbusCore.ReadPointedInformation(m_SlaveAddress, m_DataRequestRegAddr, out Response, 3);
+                    Success = m_ModbusCore.ReadPointedInformation(m_SlaveAddress, m_DataRequestRegAddr, ref Response, 3);
                     if (Success == false)
                     {
                         //закрытие связи
@@ -771,7 +770,7 @@ namespace PluginRecReader01
                         throw new DeviceCommunicationException("ошибка записи в регистр, адрес: " + m_ParagraphSetRegAddr.ToString());
                     }
                     //Запрос записи из областина 124 байта
-                    Success = m_ModbusCore.ReadPointedInformation(m_SlaveAddress, m_DataRequestRegAddr, out Response, 3);
+                    Success = m_ModbusCore.ReadPointedInformation(m_SlaveAddress, m_DataRequestRegAddr, ref Response, 3);
                     if (Success == false)
                     {
                         //закрытие связи
@@ -810,7 +809,7 @@ namespace PluginRecReader01
             throw new Exception();
         }
 
-        void DDBInterface.IPlugInUserActivator.StartPlugin(params object[] parameters)
+        void DDBInterface.IPlugInUserActivator.StartPlugin(object[] parameters)
         {
             // Creates fresh lists, form and worker, so this must come before the XML parsing that
             // fills the lists.
