@@ -10,6 +10,7 @@ using System.IO;
 using DDBInterface;
 using ModbusCoreNS;
 using Talvania;
+using Ut = DDBInterface.DataConversionUtils;
 
 namespace PluginRecReader14x
 {
@@ -676,9 +677,9 @@ namespace PluginRecReader14x
         {
             if (e.RowIndex < 0)
                 return;
-            // Column 3 holds the trigger text, which is the no-record message for empty slots;
+            // Column 4 holds the trigger signal, which is the no-record message for empty slots;
             // reading is allowed only for slots holding a record.
-            if ((string)this.m_ReaderForm.m_dataGridView.Rows[e.RowIndex].Cells[3].Value != this.cs_NoRecMessage)
+            if ((string)this.m_ReaderForm.m_dataGridView.Rows[e.RowIndex].Cells[4].Value != this.cs_NoRecMessage)
                 this.m_ReaderForm.m_buttonReadRec.Enabled = true;
             else this.m_ReaderForm.m_buttonReadRec.Enabled = false;
         }
