@@ -46,6 +46,15 @@ namespace Talvania.Tests
             Private<Button>(dialog, "openSaveButton").PerformClick();
         }
 
+        /// <summary>Clicks a cell of the grid's row, as a user does to select it.</summary>
+        public static void ClickRow(DataGridView grid, int row)
+        {
+            grid.ClearSelection();
+            grid.Rows[row].Selected = true;
+            typeof(DataGridView).GetMethod("OnCellClick", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(grid, new object[] { new DataGridViewCellEventArgs(1, row) });
+        }
+
         /// <summary>Double-clicks a row of the page's grid, as a user does to edit it.</summary>
         public static void DoubleClickRow(DataPageView page, int row)
         {
