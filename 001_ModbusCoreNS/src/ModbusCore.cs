@@ -70,6 +70,14 @@ namespace ModbusCoreNS
 
         private const UInt16 SetCoilOn = 0xFF00;
         private const UInt16 SetCoilOff = 0x0000;
+
+        /// <summary>
+        /// Коды функций для аргумента cmdToUse команды чтения регистров
+        /// </summary>
+        public static class ModbusFuncCode
+        {
+            public const Byte ReadHoldingRegisters = ReadHoldingRegistersCommand;
+        }
         #endregion
 
         private PortTransfer.PortTransfer portTransfer;

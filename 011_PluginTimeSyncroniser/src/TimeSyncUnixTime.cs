@@ -3,6 +3,7 @@ using System.Xml;
 using System.Text;
 using DDBInterface;
 using ModbusCoreNS;
+using Ut = DDBInterface.DataConversionUtils;
 
 using System.Windows.Forms;
 
