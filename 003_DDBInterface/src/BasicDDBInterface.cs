@@ -175,8 +175,9 @@ namespace DDBInterface
             ISpecDataFromatHandler Handler = GetSpecFromatHandler(Type);
             if (Handler != null)
             {
-               // Unlike ReadInfo, ItemPropertiesData is not set here, so the handler writes with
-               // whatever row it last received.
+               // As in ReadInfo, the row is handed to the handler first, so it writes at this row's
+               // address.
+               Handler.ItemPropertiesData = cRow;
                Handler.SendItemValue((object)Value);
                return;
             }
