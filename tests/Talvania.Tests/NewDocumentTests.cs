@@ -15,7 +15,7 @@ namespace Talvania.Tests
             {
                 Assert.Equal(new[] { "РЗ-100 версия 1.20", "РЗ-50 версия 1.00" },
                     App.NewDocument(form, "РЗ-100 версия 1.20").OrderBy(s => s));
-                Assert.Equal("РЗ-100[гр1[МТЗ, Логика], гр2[МТЗ, Логика], Измерения, Конфигурация]", App.TreeText(App.Tree(form).Nodes));
+                Assert.Equal("РЗ-100[гр1[МТЗ, Логика], гр2[МТЗ, Логика], Измерения, Часы, Конфигурация]", App.TreeText(App.Tree(form).Nodes));
 
                 App.NewDocument(form, "РЗ-50 версия 1.00");
                 Assert.Equal("РЗ-50[Уставки]", App.TreeText(App.Tree(form).Nodes));
