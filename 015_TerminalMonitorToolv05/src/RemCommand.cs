@@ -1,5 +1,5 @@
-using ModbusLib;
-using DownloadDataBaseInterface;
+using ModbusCoreNS;
+using DDBInterface;
 
 namespace TerminalMonitorTool_v_05
 {

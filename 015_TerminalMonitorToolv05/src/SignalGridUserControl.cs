@@ -1,6 +1,6 @@
 using System.Windows.Forms;
-using DownloadDataBaseInterface;
-using TerminalMonitorTool_v_05.Properties;
+using DDBInterface;
+using TerminalMonitorTool.Properties;
 
 
 namespace TerminalMonitorTool_v_05

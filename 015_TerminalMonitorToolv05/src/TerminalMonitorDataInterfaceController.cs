@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 using DDBInterface;
 using ModbusCoreNS;
+using Ut = DDBInterface.DataConversionUtils;
 
 namespace TerminalMonitorTool_v_05
 {
