@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using System.Threading;
 using System.Xml;
 using ModbusCoreNS; 
+using Ut = DDBInterface.DataConversionUtils;
 using DDBInterface;
 using Talvania;
 
@@ -109,7 +110,7 @@ namespace TerminalMonitorTool_v_05
                 XmlNode node = m_XmlPropertyTable.FirstChild.ChildNodes[j];
                 if (Ut.IsCommentNode(node)) continue;
 
-                if (node.Name == cs_NodeN_SingleCommands)
+                if (node.Name != cs_NodeN_SingleCommands)
                 {
                     ProcessGridSignals(node);
                     // Without flex logic, each signal table node must carry a RegisterAddres
