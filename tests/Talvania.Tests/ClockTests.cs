@@ -101,21 +101,15 @@ namespace Talvania.Tests
         }
 
         [Fact]
-        public void WithNoDeviceAnsweringTheToolRaisesItsErrorAndTheProgramGoesOn()
+        public void WithNoDeviceAnsweringTheErrorIsShownAndTheProgramGoesOn()
         {
             using (Device device = new Device())
             using (TalvaniaMainForm form = App.Start())
             {
                 App.NewDocument(form, "РЗ-100 версия 1.20");
                 device.Stop();
-                using (Dialogs dialogs = new Dialogs((f, text) => DialogResult.OK))
-                {
-                    // In the running program the window's message loop shows this error to the user.
-                    Exception error = Record.Exception(() => App.MenuItem(form, "Инструменты", "Синхронизация времени").PerformClick());
-                    Assert.Equal("ошибка синхронизации времени между устройством и ПК", error.Message);
-                    Assert.Equal(new[] { "ошибка: невозможно инициализировать связь" }, dialogs.Seen);
-                }
-                Assert.Equal(1, App.RunTool(form, "Журнал событий", f => { }).Count);
+                Assert.Equal(new[] { "ошибка: невозможно инициализировать связь" }, App.RunTool(form, "Синхронизация времени", f => { }));
+                Assert.Single(App.RunTool(form, "Журнал событий", f => { }));
             }
         }
     }
