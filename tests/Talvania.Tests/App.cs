@@ -112,6 +112,15 @@ namespace Talvania.Tests
             return messages;
         }
 
+        /// <summary>Reads the "Конфигурация" page from the device, as the user does, and returns its shown values.</summary>
+        public static string[] ReadConfigurationPage(TalvaniaMainForm form)
+        {
+            DoubleClickNode(form, "Конфигурация");
+            using (new Dialogs((f, text) => DialogResult.OK))
+                MenuItem(form, "Уставки устройства", "Скачать текущую вкладку").PerformClick();
+            return Column(Tabs(form).CurrentDataPage, 2);
+        }
+
         /// <summary>Pumps the window's messages until the condition holds or the time is up.</summary>
         public static bool WaitFor(System.Func<bool> condition, int milliseconds)
         {

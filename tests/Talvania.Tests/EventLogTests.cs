@@ -143,10 +143,7 @@ namespace Talvania.Tests
                 });
                 Assert.Equal(0, rows);
 
-                App.DoubleClickNode(form, "Конфигурация");
-                using (new Dialogs((f, text) => DialogResult.OK))
-                    App.MenuItem(form, "Уставки устройства", "Скачать текущую вкладку").PerformClick();
-                Assert.Equal(new[] { "1", "500" }, App.Column(App.Tabs(form).CurrentDataPage, 2));
+                Assert.Equal(new[] { "1", "500" }, App.ReadConfigurationPage(form));
             }
         }
 

@@ -6,32 +6,12 @@ namespace Talvania.Tests
 {
     public class MainWindowTests
     {
-        private static TalvaniaMainForm Start(Dialogs dialogs)
-        {
-            TalvaniaMainForm form = new TalvaniaMainForm();
-            form.Show();
-            Application.DoEvents();
-            return form;
-        }
-
-        private static ToolStripMenuItem MenuItem(Form form, params string[] path)
-        {
-            ToolStripItemCollection items = form.MainMenuStrip.Items;
-            ToolStripMenuItem item = null;
-            foreach (string text in path)
-            {
-                item = items.OfType<ToolStripMenuItem>().Single(i => i.Text == text);
-                items = item.DropDownItems;
-            }
-            return item;
-        }
-
         [Fact]
         public void StartsWithMenusToolbarAndToolbox_WarningWhenNoSerialPort()
         {
             TestMachine.SetSerialPorts();
             using (Dialogs dialogs = new Dialogs((f, text) => DialogResult.OK))
-            using (TalvaniaMainForm form = Start(dialogs))
+            using (TalvaniaMainForm form = App.Start())
             {
                 Assert.Equal(new[] { "предупреждение: программе не удалось обнаружить установленный последовательный порт, проверьте настройки связи" }, dialogs.Seen);
                 Assert.Equal(new[] { "Файл уставок", "Уставки устройства", "Инструменты", "О программе" },
@@ -48,9 +28,9 @@ namespace Talvania.Tests
         {
             TestMachine.SetSerialPorts("/dev/null");
             using (Dialogs dialogs = new Dialogs((f, text) => DialogResult.OK))
-            using (TalvaniaMainForm form = Start(dialogs))
+            using (TalvaniaMainForm form = App.Start())
             {
-                MenuItem(form, "О программе").PerformClick();
+                App.MenuItem(form, "О программе").PerformClick();
                 string about = Assert.Single(dialogs.Seen);
                 foreach (string part in new[] { "Vector Config", "1.01.9072015", "ООО «Вектор Системы»", "support@vector-systems.example" })
                     Assert.Contains(part, about);
@@ -63,9 +43,9 @@ namespace Talvania.Tests
             TestMachine.SetSerialPorts("/dev/null");
             DialogResult answer = DialogResult.Cancel;
             using (Dialogs dialogs = new Dialogs((f, text) => answer))
-            using (TalvaniaMainForm form = Start(dialogs))
+            using (TalvaniaMainForm form = App.Start())
             {
-                MenuItem(form, "Файл уставок", "Выйти").PerformClick();
+                App.MenuItem(form, "Файл уставок", "Выйти").PerformClick();
                 Assert.Equal(new[] { ": Вы хотите выйти?" }, dialogs.Seen);
                 Assert.False(form.IsDisposed);
                 Assert.True(form.Visible);

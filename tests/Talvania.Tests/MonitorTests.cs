@@ -58,10 +58,7 @@ namespace Talvania.Tests
                 App.NewDocument(form, "РЗ-100 версия 1.20");
                 device.TakeWrites();
                 Assert.Empty(App.RunTool(form, tool, f => work(f, device)));
-                App.DoubleClickNode(form, "Конфигурация");
-                using (new Dialogs((f, text) => DialogResult.OK))
-                    App.MenuItem(form, "Уставки устройства", "Скачать текущую вкладку").PerformClick();
-                Assert.Equal(new[] { "1", "500" }, App.Column(App.Tabs(form).CurrentDataPage, 2));
+                Assert.Equal(new[] { "1", "500" }, App.ReadConfigurationPage(form));
             }
         }
 

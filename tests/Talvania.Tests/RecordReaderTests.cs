@@ -136,10 +136,7 @@ namespace Talvania.Tests
                     Assert.True(App.All<Button>(f).Single(b => b.Text == "Загрузить").Enabled);
                     App.WaitFor(() => false, 500);
                 }, Path.Combine(m_Folder, "record.cfg"));
-                App.DoubleClickNode(form, "Конфигурация");
-                using (new Dialogs((f, text) => DialogResult.OK))
-                    App.MenuItem(form, "Уставки устройства", "Скачать текущую вкладку").PerformClick();
-                Assert.Equal(new[] { "1", "500" }, App.Column(App.Tabs(form).CurrentDataPage, 2));
+                Assert.Equal(new[] { "1", "500" }, App.ReadConfigurationPage(form));
             }
         }
 
