@@ -96,11 +96,12 @@ namespace DeviceStandIn
                         break;
                     case "window":
                     case "fragments":
-                        Area a = new Area { Addr = addr, Count = Attr(e, e.Name == "window" ? "size" : "count", 0), Size = Attr(e, "size", 2), Base = Attr(e, "base", 0), Bank = m_Banks[e.GetAttribute("bank")] };
-                        if (e.Name == "window") a.Size = 2;
+                        // A window's records are its registers (2 bytes); a fragment's are "size" bytes.
+                        bool window = e.Name == "window";
+                        Area a = new Area { Addr = addr, Count = Attr(e, window ? "size" : "count", 0), Size = window ? 2 : Attr(e, "size", 0), Base = Attr(e, "base", 0), Bank = m_Banks[e.GetAttribute("bank")] };
                         foreach (string sel in Words(e.GetAttribute("select")))
                             a.Select.Add(new[] { Num(sel.Split('*')[0]), Num(sel.Split('*')[1]) });
-                        (e.Name == "window" ? m_Windows : m_Fragments).Add(a);
+                        (window ? m_Windows : m_Fragments).Add(a);
                         break;
                     case "pointed":
                         m_Pointed[addr] = Attr(e, "bytes", 0);
@@ -139,10 +140,9 @@ namespace DeviceStandIn
         {
             Area w;
             int off = Offset(m_Windows, addr, out w);
-            value = 0;
-            if (w != null && off < 0) return false;
-            if (w != null) value = (ushort)((w.Bank[off] << 8) | w.Bank[off + 1]);
-            return w != null || m_Regs.TryGetValue(addr, out value);
+            if (w == null) return m_Regs.TryGetValue(addr, out value);
+            value = off < 0 ? (ushort)0 : (ushort)((w.Bank[off] << 8) | w.Bank[off + 1]);
+            return off >= 0;
         }
 
         public bool TryWrite(int addr, ushort value)
