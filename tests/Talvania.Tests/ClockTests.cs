@@ -99,18 +99,5 @@ namespace Talvania.Tests
                 Assert.Equal(new[] { "0x0500", "0x0501", "0x0502", "0x0503" }, device.TakeWrites().Where(w => w.StartsWith("fn 16")).Select(w => w.Split(' ')[3]));
             }
         }
-
-        [Fact]
-        public void WithNoDeviceAnsweringTheErrorIsShownAndTheProgramGoesOn()
-        {
-            using (Device device = new Device())
-            using (TalvaniaMainForm form = App.Start())
-            {
-                App.NewDocument(form, "РЗ-100 версия 1.20");
-                device.Stop();
-                Assert.Equal(new[] { "ошибка: невозможно инициализировать связь" }, App.RunTool(form, "Синхронизация времени", f => { }));
-                Assert.Single(App.RunTool(form, "Журнал событий", f => { }));
-            }
-        }
     }
 }

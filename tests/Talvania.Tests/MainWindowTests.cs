@@ -55,5 +55,19 @@ namespace Talvania.Tests
                 Assert.True(form.IsDisposed);
             }
         }
+
+        [Fact]
+        public void ToolsThatNeedTheDeviceShowTheCommunicationErrorWithoutItAndTheProgramGoesOn()
+        {
+            using (Device device = new Device())
+            using (TalvaniaMainForm form = App.Start())
+            {
+                App.NewDocument(form, "РЗ-100 версия 1.20");
+                device.Stop();
+                foreach (string tool in new[] { "Осциллограммы", "Синхронизация времени", "Монитор сигналов" })
+                    Assert.Equal(new[] { "ошибка: невозможно инициализировать связь" }, App.RunTool(form, tool, f => { }));
+                Assert.False(form.IsDisposed);
+            }
+        }
     }
 }

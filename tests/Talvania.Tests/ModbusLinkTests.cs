@@ -27,36 +27,35 @@ namespace Talvania.Tests
             return requests;
         }
 
-        [Fact]
-        public void ReadHoldingRegistersSendsStandardRtuFrameAndChecksTheReplyCrc()
+        /// <summary>Reads register 0 through ModbusCore over a pty pair whose device end answers with the reply.</summary>
+        private static byte[] ReadRegister(byte[] reply, out List<byte[]> requests)
         {
             using (SerialLink link = new SerialLink())
             using (FileStream device = new FileStream(link.DevicePort, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1))
             {
                 ModbusCore core = new ModbusCore(new PortTransfer.PortTransfer(link.AppPort));
                 Assert.True(core.PortOpen());
-                List<byte[]> requests = Answer(device, new byte[] { 0x01, 0x03, 0x02, 0x12, 0x34, 0xB5, 0x33 });
-
-                Assert.Equal(new byte[] { 0x12, 0x34 }, core.ReadHoldingRegisters(1, 0, 1));
-                Assert.Equal(new byte[] { 0x01, 0x03, 0x00, 0x00, 0x00, 0x01, 0x84, 0x0A }, requests[0]);
+                requests = Answer(device, reply);
+                byte[] registers = core.ReadHoldingRegisters(1, 0, 1);
                 core.PortClose();
+                return registers;
             }
+        }
+
+        [Fact]
+        public void ReadHoldingRegistersSendsStandardRtuFrameAndChecksTheReplyCrc()
+        {
+            List<byte[]> requests;
+            Assert.Equal(new byte[] { 0x12, 0x34 }, ReadRegister(new byte[] { 0x01, 0x03, 0x02, 0x12, 0x34, 0xB5, 0x33 }, out requests));
+            Assert.Equal(new byte[] { 0x01, 0x03, 0x00, 0x00, 0x00, 0x01, 0x84, 0x0A }, requests[0]);
         }
 
         [Fact]
         public void ReplyWithWrongCrcIsRefusedAfterRetries()
         {
-            using (SerialLink link = new SerialLink())
-            using (FileStream device = new FileStream(link.DevicePort, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1))
-            {
-                ModbusCore core = new ModbusCore(new PortTransfer.PortTransfer(link.AppPort));
-                Assert.True(core.PortOpen());
-                List<byte[]> requests = Answer(device, new byte[] { 0x01, 0x03, 0x02, 0x12, 0x34, 0x33, 0xB5 });
-
-                Assert.Null(core.ReadHoldingRegisters(1, 0, 1));
-                Assert.Equal(10, requests.Count);
-                core.PortClose();
-            }
+            List<byte[]> requests;
+            Assert.Null(ReadRegister(new byte[] { 0x01, 0x03, 0x02, 0x12, 0x34, 0x33, 0xB5 }, out requests));
+            Assert.Equal(10, requests.Count);
         }
     }
 }

@@ -109,17 +109,5 @@ namespace Talvania.Tests
                 Assert.Equal(new[] { "fn 6, reg 0x0615 = 0x0001 (1)", "fn 6, reg 0x0612 = 0x0001 (1)" }, device.TakeWrites());
             });
         }
-
-        [Fact]
-        public void WithNoDeviceAnsweringTheMonitorGivesTheCommunicationError()
-        {
-            using (Device device = new Device())
-            using (TalvaniaMainForm form = App.Start())
-            {
-                App.NewDocument(form, "РЗ-100 версия 1.20");
-                device.Stop();
-                Assert.Equal(new[] { "ошибка: невозможно инициализировать связь" }, App.RunTool(form, "Монитор сигналов", f => { }));
-            }
-        }
     }
 }

@@ -139,17 +139,5 @@ namespace Talvania.Tests
                 Assert.Equal(new[] { "1", "500" }, App.ReadConfigurationPage(form));
             }
         }
-
-        [Fact]
-        public void WithNoDeviceAnsweringTheToolGivesTheCommunicationError()
-        {
-            using (Device device = new Device())
-            using (TalvaniaMainForm form = App.Start())
-            {
-                App.NewDocument(form, "РЗ-100 версия 1.20");
-                device.Stop();
-                Assert.Equal(new[] { "ошибка: невозможно инициализировать связь" }, App.RunTool(form, "Осциллограммы", f => { }));
-            }
-        }
     }
 }
