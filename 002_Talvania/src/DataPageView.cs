@@ -127,6 +127,7 @@ namespace Talvania
 				m_ParameterSetGUIForm = new SigSelectForm(m_SignalDB, (string)selRow["Value"]);
 				m_ParameterSetGUIForm.ParameterSet += new ParameterSetGUIForm.SettingSetEventHandler(GUIForm_ParameterSet);
 				m_ParameterSetGUIForm.Text = (string)selRow["Name"];
+				m_ParameterSetGUIForm.CurrentValue = (string)selRow["Value"];
 				m_ParameterSetGUIForm.ShowDialog();
 			}
 

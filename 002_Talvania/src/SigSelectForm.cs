@@ -25,7 +25,7 @@ namespace Talvania
             // ValStr must parse as an int or this throws. The OK handler maps the index back to an
             // id with GetSigUserId.
             m_SignalListBox.TopIndex = (int)SigDB.GetSigArIndex(int.Parse(ValStr));
-            m_SignalListBox.SelectedIndex = m_SignalListBox.TopIndex;
+            m_SignalListBox.SelectedIndex = (int)SigDB.GetSigArIndex(int.Parse(ValStr));
         }
 
         private void m_SigGroupListBox_SelectedIndexChanged(object sender, EventArgs e)

@@ -386,7 +386,7 @@ namespace Talvania
 
         void dataModelsDialog_DDB_Canceled(object sender, UserInterfaceEventArgs args)
         {
-            m_dataModelsDialog.Dispose();
+            m_dataModelsDialog.Close();
         }
 
 		void dataModelsDialog_DDB_Selected(object sender, UserInterfaceEventArgs args)
@@ -819,6 +819,9 @@ namespace Talvania
                     m_Document.DataTableTransferFinishedHandler += m_ProgrForm.IncrementProgress;
 
 					m_Document.LoadFromTerminal();
+
+					for (int i = 0; i < m_mainFrameClientArea.m_TabbedWorkArea.OpenDataList.Count; i++)
+						m_mainFrameClientArea.m_TabbedWorkArea.OpenDataList[i].PageDataTable = m_Document.GetDataPageTable(m_mainFrameClientArea.m_TabbedWorkArea.OpenDataList[i].DataPageName);
 
 					m_Document.DataTableTransferFinishedHandler -= m_ProgrForm.IncrementProgress;
 

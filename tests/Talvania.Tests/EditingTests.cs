@@ -84,5 +84,29 @@ namespace Talvania.Tests
                 }
             }
         }
+
+        [Fact]
+        public void SignalPickerOpensOnTheRowsSignalAndApplyWithoutAChangeLeavesTheRowUnmarked()
+        {
+            using (new Device())
+            using (TalvaniaMainForm form = App.Start())
+            {
+                App.NewDocument(form, "РЗ-100 версия 1.20");
+                App.DoubleClickNode(form, "Логика гр1");
+                using (new Dialogs((f, text) => DialogResult.OK))
+                    App.MenuItem(form, "Уставки устройства", "Скачать текущую вкладку").PerformClick();
+                object selected = null;
+                using (new Dialogs((f, text) =>
+                {
+                    selected = f.Controls.OfType<ListBox>().Single(l => l.Items.Count != 3).SelectedItem;
+                    Apply(f);
+                    return DialogResult.None;
+                }))
+                    App.DoubleClickRow(App.Tabs(form).CurrentDataPage, 4);
+                Assert.Equal("Срабатывание ЗМН", selected);
+                Assert.Equal("Срабатывание ЗМН", App.Column(App.Tabs(form).CurrentDataPage, 2)[4]);
+                Assert.Equal("None", App.Document(form).GetDataPageTable("Логика гр1").Rows[4]["Status"]);
+            }
+        }
     }
 }

@@ -23,6 +23,25 @@ namespace Talvania.Tests
         }
 
         [Fact]
+        public void CancelInTheModelListMakesNoDocumentAndTheWindowWorksOn()
+        {
+            using (new Device())
+            using (TalvaniaMainForm form = App.Start())
+            {
+                using (new Dialogs((f, text) =>
+                {
+                    if (!(f is DataModelChooseDialog)) return DialogResult.No;
+                    App.Click(f, "Отмена");
+                    return DialogResult.None;
+                }))
+                    App.MenuItem(form, "Файл уставок", "Новый").PerformClick();
+                Assert.Empty(App.Tree(form).Nodes);
+                System.Reflection.MethodInfo isEnabled = typeof(Form).Assembly.GetType("System.Windows.Forms.XplatUI").GetMethod("IsEnabled", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+                Assert.True((bool)isEnabled.Invoke(null, new object[] { form.Handle }));
+            }
+        }
+
+        [Fact]
         public void AutoDetectionShowsTheDeviceVersionAndOpensItsModel()
         {
             using (Device device = new Device())

@@ -65,8 +65,10 @@ namespace Talvania.Tests
                     App.MenuItem(form, "Уставки устройства", "Скачать открытые вкладки").PerformClick();
                 Assert.Equal(new[] { "5.00", "1.200", "2.5", "57.35" }, App.Column(tabs.OpenDataList[0], 2));
 
+                App.DoubleClickNode(form, "МТЗ гр2");
                 using (Confirm())
                     App.MenuItem(form, "Уставки устройства", "Скачать все уставки из устройства").PerformClick();
+                Assert.Equal(new[] { "7.50", "2.500", "3.0", "70.00" }, App.Column(tabs.CurrentDataPage, 2));
                 Document document = App.Document(form);
                 Assert.Equal(new[] { "7.50", "2.500", "3.0", "70.00" }, App.Values(document.GetDataPageTable("МТЗ гр2")));
                 Assert.Equal(new[] { "выведено", "введено", "комбинированный", "инверсная", "10001" }, App.Values(document.GetDataPageTable("Логика гр2")));
