@@ -14,6 +14,10 @@ namespace Talvania
             Application.EnableVisualStyles();
             // This must run before the first window is created, or it throws.
             Application.SetCompatibleTextRenderingDefault(false);
+            Application.ThreadException += delegate(object sender, System.Threading.ThreadExceptionEventArgs e)
+            {
+                MessageBox.Show(e.Exception.Message, "ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            };
             Application.Run(new TalvaniaMainForm());
         }
     }

@@ -89,6 +89,20 @@ namespace Talvania.Tests
         }
 
         /// <summary>
+        /// Clicks the button with the mouse's messages, as a user does, so that what its handler
+        /// throws goes where the message loop sends a window's errors.
+        /// </summary>
+        public static void MouseClick(Control form, string button)
+        {
+            Button target = All<Button>(form).Single(b => b.Text == button);
+            System.Type msg = typeof(Control).Assembly.GetType("System.Windows.Forms.Msg");
+            MethodInfo send = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI").GetMethods(BindingFlags.Static | BindingFlags.NonPublic)
+                .Single(m => m.Name == "SendMessage" && m.GetParameters().Length == 4 && m.GetParameters()[1].ParameterType == msg);
+            send.Invoke(null, new object[] { target.Handle, System.Enum.Parse(msg, "WM_LBUTTONDOWN"), (System.IntPtr)1, (System.IntPtr)0x50005 });
+            send.Invoke(null, new object[] { target.Handle, System.Enum.Parse(msg, "WM_LBUTTONUP"), System.IntPtr.Zero, (System.IntPtr)0x50005 });
+        }
+
+        /// <summary>
         /// Инструменты → the tool: the work runs on the tool's window, which is closed after it.
         /// Message boxes are answered OK and returned, with the file dialogs' choices taken in turn
         /// from files.

@@ -70,6 +70,39 @@ namespace Talvania.Tests
         }
 
         [Fact]
+        public void DamagedFileShowsItsErrorAndTheProgramGoesOn()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "talvania-" + Guid.NewGuid().ToString("N") + ".evt");
+            File.WriteAllText(file, "<EventDataSet>");
+            List<string> messages = null;
+            try
+            {
+                using (new Device())
+                using (Timer start = new Timer { Interval = 100 })
+                {
+                    start.Tick += delegate
+                    {
+                        start.Stop();
+                        TalvaniaMainForm form = Application.OpenForms.OfType<TalvaniaMainForm>().Single();
+                        App.NewDocument(form, "РЗ-100 версия 1.20");
+                        messages = App.RunTool(form, "Журнал событий", f => App.MouseClick(f, "из файла"), file);
+                        // A program that has ended waits in its loop for nothing more: the failure leaves it from here.
+                        Assert.True(form.Visible);
+                        using (new Dialogs((f, text) => DialogResult.OK))
+                            form.Close();
+                    };
+                    start.Start();
+                    typeof(TalvaniaMainForm).Assembly.GetType("Talvania.Program").GetMethod("Main", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).Invoke(null, null);
+                }
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+            Assert.Equal(new[] { "ошибка: невозможно прочитать данные из файла, файл поврежден" }, messages);
+        }
+
+        [Fact]
         public void JournalWithUnixTimeDecodesTheSameEvents()
         {
             Assert.Equal(new[] {
