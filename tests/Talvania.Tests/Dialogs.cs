@@ -69,8 +69,9 @@ namespace Talvania.Tests
 
     /// <summary>
     /// The machine as the program sees it: the test's own Mono registry, where the serial ports
-    /// are listed, and the program's own folder (bin/app) as its start-up path, where it finds
-    /// Lib\DataModels.
+    /// are listed, the program's own folder (bin/app) as its start-up path, where it finds
+    /// Lib\DataModels, and a folder that exists for Mono's file dialogs to open in (the one they
+    /// remember may be gone, and then they refuse every file while ~/Desktop is missing).
     /// </summary>
     static class TestMachine
     {
@@ -85,6 +86,8 @@ namespace Talvania.Tests
             string dir = Path.Combine(Path.GetTempPath(), "talvania-tests-registry-" + System.Diagnostics.Process.GetCurrentProcess().Id);
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", dir);
             mono_runtime_set_main_args(1, new[] { Path.Combine(AppFolder, "Talvania.exe") });
+            typeof(Form).Assembly.GetType("System.Windows.Forms.MWFConfig").GetMethod("SetValue", BindingFlags.Static | BindingFlags.Public)
+                .Invoke(null, new object[] { "FileDialog", "LastFolder", Path.GetTempPath() });
         }
 
         public static void SetSerialPorts(params string[] ports)
