@@ -725,7 +725,8 @@ namespace ModbusCoreNS
             else
                 length = 133;
             //!< определили длину ожидаемого ответа.... если указан 0, ожидается максимальная длина(133)
-            byte[] response = new byte[133];
+            // The buffer has the length of the reply, because the CRC check reads its last two bytes.
+            byte[] response = new byte[length];
             for (int i = 0; (i < 2); i++)
             {
 
@@ -762,8 +763,8 @@ namespace ModbusCoreNS
         public UInt16 ReadSingleReg(byte slaveAddr, UInt16 regstrAddr)
         {
             byte[] buffer = ReadHoldingRegisters(slaveAddr, regstrAddr,1);
-            // This throws if the read fails and returns null, because BufferToUInt16 indexes into
-            // the buffer.
+            if (buffer == null)
+                throw new DeviceCommunicationException("ошибка чтения значения из регистра, адрес: " + regstrAddr);
             return BufferToUInt16(buffer);
         }
 

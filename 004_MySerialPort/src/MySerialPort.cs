@@ -161,7 +161,8 @@ namespace MySerialPort
         /// </summary>
         public void ClosePort()
         {
-            mySerialStream.Dispose();
+            if (mySerialStream != null)
+                mySerialStream.Dispose();
         }
 
         /// <summary>
