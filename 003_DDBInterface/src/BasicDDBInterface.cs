@@ -40,9 +40,9 @@ namespace DDBInterface
             m_PCPort = value;
 
 
-            // Setting the port replaces the Modbus core, but handlers already added keep the
-            // previous core until MODBUSCore or SlaveAddress is set again.
+            // Setting the port replaces the Modbus core, and the handlers already added get it.
             m_ModbusCore = new ModbusCore(m_PCPort);
+            AcceptSpecHandlersCommPropChange();
          }
       }
 
@@ -91,9 +91,8 @@ namespace DDBInterface
 
       public void AddSpecFormatHandler(ISpecDataFromatHandler SpecFormatHandler)
       {
-         // The handler receives the current core but not the slave address; that only reaches it
-         // on the next SlaveAddress or MODBUSCore assignment.
          SpecFormatHandler.ModBusCore = m_ModbusCore;
+         SpecFormatHandler.SlaveAddress = m_SlaveAddress;
 
          m_SpecFormatHandlerList.Add(SpecFormatHandler);
       }
@@ -817,10 +816,8 @@ namespace DDBInterface
 
                value /= k;
 
-               // decimal.ToString uses the current culture, while PutDown parses with a "."
-               // separator; a culture with a comma decimal mark changes how fractional quotients
-               // are read.
-               Val = value.ToString();
+               // Written with the "." separator that PutDown parses with.
+               Val = value.ToString(provider);
             }
             else
             {
@@ -1046,7 +1043,8 @@ namespace DDBInterface
             throw new DeviceCommunicationException("ошибка базы данных устройства, Fpar1: " + Fpar1);
          }
 
-         // An unknown Val gives IndexOf -1, which becomes 65535 after the cast.
+         if (!str_vals.Contains(Val))
+            throw new DeviceCommunicationException("попытка записать некорректное значение, адрес: " + Addr + ", значение: " + Val);
          UInt16 reg_Value = (UInt16)str_vals.IndexOf(Val);
 
          List<int> enum_int_values = DataConversionUtils.GetEnumIntValuesList(Frmt_DevRng);

@@ -38,6 +38,16 @@ namespace Talvania.Tests
                 Label icon = App.Private<Label>(App.ClientArea(form), "m_ToolBoxIconLabel");
                 typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(icon, new object[] { System.EventArgs.Empty });
                 Assert.True(toolbox.Visible);
+
+                form.Width = 800;
+                foreach (string page in new[] { "Конфигурация", "МТЗ гр2", "Логика гр1", "Логика гр2", "Измерения", "Часы" })
+                    App.DoubleClickNode(form, page);
+                HScrollBar scrollBar = App.Private<HScrollBar>(tabs, "m_TabScrollBar");
+                Assert.True(scrollBar.Visible);
+                using (new Dialogs((f, text) => DialogResult.Cancel))
+                    App.MenuItem(form, "Инструменты", "Пользовательская логика").PerformClick();
+                Assert.Empty(tabs.OpenDataList);
+                Assert.False(scrollBar.Visible);
             }
         }
 
@@ -142,6 +152,26 @@ namespace Talvania.Tests
         }
 
         [Fact]
+        public void AfterAVersionMismatchAutoDetectionOpensTheDevicesModel()
+        {
+            using (new Device())
+            using (TalvaniaMainForm form = App.Start())
+                foreach (string command in new[] { "Скачать текущую вкладку", "Загрузить текущую вкладку", "Сравнить уставки" })
+                {
+                    App.NewDocument(form, "РЗ-50 версия 1.00");
+                    App.DoubleClickNode(form, "Уставки");
+                    using (Dialogs dialogs = new Dialogs((f, text) => text.Contains("автоматическое") || text.Contains("продолжить") ? DialogResult.Yes : DialogResult.OK))
+                    {
+                        App.MenuItem(form, "Уставки устройства", command).PerformClick();
+                        Assert.StartsWith(": Версия подключенного устройства - РЗ-100 v1.20", dialogs.Seen.Last());
+                    }
+                    Assert.Equal("РЗ-100", App.Tree(form).Nodes[0].Text);
+                    Assert.True(App.Private<System.Threading.Semaphore>(form, "ComInUse").WaitOne(0));
+                    App.Private<System.Threading.Semaphore>(form, "ComInUse").Release();
+                }
+        }
+
+        [Fact]
         public void ValueOutsideTheListIsNotWrittenAndNamesItsRow()
         {
             using (Device device = new Device())
@@ -155,7 +185,38 @@ namespace Talvania.Tests
                     App.MenuItem(form, "Уставки устройства", "Загрузить текущую вкладку").PerformClick();
                     Assert.Equal("ошибка: ошибка в узле АПВ\nпопытка записать некорректное значение, адрес: 4112, значение: вкл", dialogs.Seen[1]);
                 }
-                Assert.Empty(device.TakeWrites());
+                App.Document(form).GetDataPageTable("Логика гр1").Rows[0]["Value"] = "выведено";
+                App.Document(form).GetDataPageTable("Логика гр1").Rows[2]["Value"] = "вкл";
+                using (Dialogs dialogs = Confirm())
+                {
+                    App.MenuItem(form, "Уставки устройства", "Загрузить текущую вкладку").PerformClick();
+                    Assert.Equal("ошибка: ошибка в узле Режим пуска\nпопытка записать некорректное значение, адрес: 4113, значение: вкл", dialogs.Seen[1]);
+                }
+                Assert.DoesNotContain(device.TakeWrites(), w => w.Contains("0x1011"));
+            }
+        }
+
+        [Fact]
+        public void ScaledValueIsWrittenAlikeUnderACommaDecimalCulture()
+        {
+            using (Device device = new Device())
+            using (TalvaniaMainForm form = App.Start())
+            {
+                App.NewDocument(form, "РЗ-100 версия 1.20");
+                App.DoubleClickNode(form, "МТЗ гр1");
+                App.Document(form).GetDataPageTable("МТЗ гр1").Rows[1]["Value"] = "1.0005";
+                System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("ru-RU");
+                try
+                {
+                    using (Confirm())
+                        App.MenuItem(form, "Уставки устройства", "Загрузить текущую вкладку").PerformClick();
+                }
+                finally
+                {
+                    System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+                }
+                Assert.Contains("fn 16, reg 0x1002 = 0x03E8 (1000)", device.TakeWrites());
             }
         }
     }
