@@ -152,6 +152,7 @@ namespace Talvania
 			if (viewPage.AutoUpdate)
 			{
 				bool fError = false;
+				bool fLocked = false;
 				try
 				{
 					// The poll waits up to 50 seconds for the port lock so that it yields to a
@@ -159,6 +160,7 @@ namespace Talvania
 					// error.
 					if(ComInUse.WaitOne(50000,fExitSynchDomain))
 					{
+						fLocked = true;
 						string DataPageName = viewPage.DataPageName;
 						m_Document.UpdateDataPageTableFromDevice(DataPageName);
 						viewPage.PageDataTable = m_Document.GetDataPageTable(DataPageName);
@@ -174,7 +176,8 @@ namespace Talvania
 				}
 				finally
 				{
-					ComInUse.Release();
+					if (fLocked)
+						ComInUse.Release();
 				}
 				if (fError)
 				{
@@ -219,12 +222,18 @@ namespace Talvania
 
 		private void RunFlexLogicSynchronizer(object sender, System.EventArgs e)
 		{
-			ComInUse.WaitOne(2000, fExitSynchDomain);
+			bool fLocked = ComInUse.WaitOne(2000, fExitSynchDomain);
 
-			m_mainFrameClientArea.m_TabbedWorkArea.CloseAllDataPages();
-			m_Document.UserActivatedSignalsUpdate();
-
-			ComInUse.Release();
+			try
+			{
+				m_mainFrameClientArea.m_TabbedWorkArea.CloseAllDataPages();
+				m_Document.UserActivatedSignalsUpdate();
+			}
+			finally
+			{
+				if (fLocked)
+					ComInUse.Release();
+			}
 		}
 
 		private void RemoveAllPluginActivators()
@@ -243,7 +252,7 @@ namespace Talvania
 		{
             ToolStripMenuItem itemActivated = (ToolStripMenuItem)sender;
 		
-			ComInUse.WaitOne(2000, fExitSynchDomain);
+			bool fLocked = ComInUse.WaitOne(2000, fExitSynchDomain);
 
 			m_mainFrameClientArea.m_TabbedWorkArea.CloseAllDataPages();
 
@@ -264,7 +273,8 @@ namespace Talvania
 			}
 			finally	
 			{
-				ComInUse.Release();
+				if (fLocked)
+					ComInUse.Release();
 			}
 
 			/* lock and do port transfer */
@@ -299,8 +309,7 @@ namespace Talvania
 				{
 					// The lock is taken a second time only for the plug-in call. correctClosed
 					// records that, so the finally block releases only what this block acquired.
-					ComInUse.WaitOne(2000, fExitSynchDomain);
-					correctClosed = true;
+					correctClosed = ComInUse.WaitOne(2000, fExitSynchDomain);
 
 					m_Document.UserActivatedPlugin(itemActivated.Name);
 				}
@@ -623,7 +632,7 @@ namespace Talvania
 
 				// Auto-detection talks to the device and holds the port lock for the whole scan of
 				// models.
-				ComInUse.WaitOne(2000, fExitSynchDomain);
+				bool fLocked = ComInUse.WaitOne(2000, fExitSynchDomain);
 				
 				try
 				{
@@ -636,7 +645,8 @@ namespace Talvania
 				}
 				finally
 				{
-					ComInUse.Release();
+					if (fLocked)
+						ComInUse.Release();
 				}
 
 				DialogResult dialRes = MessageBox.Show("Версия подключенного устройства - " +  devVer + "\nпродолжить работу с этой версией устройства", "",
@@ -644,11 +654,12 @@ namespace Talvania
 
 				if (dialRes == DialogResult.Yes)
 				{
-					ComInUse.WaitOne(2000, fExitSynchDomain);
+					fLocked = ComInUse.WaitOne(2000, fExitSynchDomain);
 
 					DeviceVersionAutoSelect();
 
-					ComInUse.Release();
+					if (fLocked)
+						ComInUse.Release();
 				}
 				else
 				{
@@ -882,10 +893,11 @@ namespace Talvania
 			
 			if (dialRes == DialogResult.Cancel) return;
 
+			bool fLocked = false;
 			try
 			{		
 
-				ComInUse.WaitOne(2000, fExitSynchDomain);
+				fLocked = ComInUse.WaitOne(2000, fExitSynchDomain);
 
 				if (!m_Document.CheckWareVersion())
 				{
@@ -908,7 +920,8 @@ namespace Talvania
 			}
 			finally
 			{
-				ComInUse.Release();		
+				if (fLocked)
+					ComInUse.Release();		
 			}
 			
 			// The wait cursor set inside the transfer is cleared here, after the lock is released.
@@ -922,9 +935,10 @@ namespace Talvania
 				
 			if (dialRes == DialogResult.Cancel) return;
 
+			bool fLocked = false;
 			try
 			{
-				ComInUse.WaitOne(2000, fExitSynchDomain);
+				fLocked = ComInUse.WaitOne(2000, fExitSynchDomain);
 
 				if (!m_Document.CheckWareVersion())
 				{
@@ -945,7 +959,8 @@ namespace Talvania
 			}
 			finally
 			{
-				ComInUse.Release();	
+				if (fLocked)
+					ComInUse.Release();	
 			}
 
 			this.Cursor = Cursors.Default;
@@ -1005,9 +1020,10 @@ namespace Talvania
 		{
 			if (m_Document != null)
 			{
+				bool fLocked = false;
 				try
 				{		
-					ComInUse.WaitOne(2000, fExitSynchDomain);
+					fLocked = ComInUse.WaitOne(2000, fExitSynchDomain);
 
 					if (!m_Document.CheckWareVersion())
 					{
@@ -1025,7 +1041,8 @@ namespace Talvania
 				}
 				finally 
 				{
-					ComInUse.Release();
+					if (fLocked)
+						ComInUse.Release();
 				}
 
 				this.Cursor = Cursors.Default;
