@@ -25,7 +25,7 @@ internal static class CryptHandler
     public static Stream Discrypt(string FileName, byte Key)
     {
         Stream     inStream;
-        inStream  = new FileStream(FileName, FileMode.Open);
+        inStream  = new FileStream(FileName, FileMode.Open, FileAccess.Read);
         byte[] MemBlock = new byte[inStream.Length];
 
         inStream.Read(MemBlock, 0, (int)inStream.Length);

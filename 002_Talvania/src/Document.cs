@@ -333,8 +333,14 @@ namespace Talvania
 			// FileMode.Create overwrites any existing file. The schema is written as well, so the
 			// saved data set can be read back with its tables and columns.
 			FileStream xmlFile = new FileStream(Filename, FileMode.Create);
-			m_XDataSet.WriteXml(xmlFile, XmlWriteMode.WriteSchema);
-			xmlFile.Close();
+			try
+			{
+				m_XDataSet.WriteXml(xmlFile, XmlWriteMode.WriteSchema);
+			}
+			finally
+			{
+				xmlFile.Close();
+			}
 
 			
 		}
@@ -413,10 +419,10 @@ namespace Talvania
 					{
 						// the same as XMLnode
 						XmlNode tempParentNode = pageNode.ParentNode;
-						// The clone is taken from XMLnode, not from pageNode. Pages that are
-						// already parsed have had their nodeID changed, so copying them would
-						// carry the changed name into the next group.
-						XmlNode newXMLnode = XMLnode.Clone();
+						// The clone is taken from pageNode before it is parsed. XMLnode and its
+						// pages are renamed once group 1 is parsed, so copying them would carry
+						// the changed names into the later groups.
+						XmlNode newXMLnode = pageNode.Clone();
 						tempParentNode.InsertAfter(newXMLnode, pageNode);
 					}
 
@@ -765,15 +771,20 @@ namespace Talvania
 
 			m_DDBInterface.PortOpen();
 
-			for (int i = 0; i < DataPageTable.Rows.Count; i++)
+			try
 			{
-				string foo = m_DDBInterface.ReadInfo((string)DataPageTable.Rows[i]["Name"]);
+				for (int i = 0; i < DataPageTable.Rows.Count; i++)
+				{
+					string foo = m_DDBInterface.ReadInfo((string)DataPageTable.Rows[i]["Name"]);
 
-				DataPageTable.Rows[i]["Value"] = foo;
-				DataPageTable.Rows[i]["Status"] = "None";			
+					DataPageTable.Rows[i]["Value"] = foo;
+					DataPageTable.Rows[i]["Status"] = "None";			
+				}
 			}
-
-			m_DDBInterface.PortClose();
+			finally
+			{
+				m_DDBInterface.PortClose();
+			}
 
 			if (DataTableTransferFinishedHandler != null)
 				DataTableTransferFinishedHandler(this, null);
@@ -785,9 +796,14 @@ namespace Talvania
 		public bool CheckWareVersion()
 		{
 			m_DDBInterface.PortOpen();
-			bool ver = m_DDBInterface.CheckWareVersion(m_WareVer);
-			m_DDBInterface.PortClose();
-			return ver;
+			try
+			{
+				return m_DDBInterface.CheckWareVersion(m_WareVer);
+			}
+			finally
+			{
+				m_DDBInterface.PortClose();
+			}
 		}
 
 		private DataTable UploadDataPageTableFromDevice(string DataPageName)
@@ -801,14 +817,19 @@ namespace Talvania
 
 			m_DDBInterface.PortOpen();
 
-			for (int i = 0; i < DataPageTable.Rows.Count; i++)
+			try
 			{
-				string foo = m_DDBInterface.ReadInfo((string)DataPageTable.Rows[i]["Name"]);
-				DataPageTable.Rows[i]["Value"] = foo;
-				DataPageTable.Rows[i]["Status"] = "None";			
+				for (int i = 0; i < DataPageTable.Rows.Count; i++)
+				{
+					string foo = m_DDBInterface.ReadInfo((string)DataPageTable.Rows[i]["Name"]);
+					DataPageTable.Rows[i]["Value"] = foo;
+					DataPageTable.Rows[i]["Status"] = "None";			
+				}
 			}
-
-			m_DDBInterface.PortClose();
+			finally
+			{
+				m_DDBInterface.PortClose();
+			}
 
 			return DataPageTable;
 		}
@@ -820,14 +841,19 @@ namespace Talvania
 
 			m_DDBInterface.PortOpen();
 
-			for (int i = 0; i < DataPageTable.Rows.Count; i++)
+			try
 			{
-				
-				m_DDBInterface.SendInfo((string)DataPageTable.Rows[i]["Name"], (string)DataPageTable.Rows[i]["Value"]);
-				DataPageTable.Rows[i]["Status"] = "None";			
+				for (int i = 0; i < DataPageTable.Rows.Count; i++)
+				{
+					
+					m_DDBInterface.SendInfo((string)DataPageTable.Rows[i]["Name"], (string)DataPageTable.Rows[i]["Value"]);
+					DataPageTable.Rows[i]["Status"] = "None";			
+				}
 			}
-
-			m_DDBInterface.PortClose();
+			finally
+			{
+				m_DDBInterface.PortClose();
+			}
 
 		}
 

@@ -207,6 +207,8 @@ namespace Talvania
 
 		private void RaiseAllPagesClosed()
 		{
+			// With no tabs left there is nothing to scroll.
+			m_TabScrollBar.Visible = false;
 			if (AllPagesClosed != null)
 			{
 				AllPagesClosed(this, new UserInterfaceEventArgs());

@@ -58,6 +58,25 @@ namespace Talvania.Tests
         }
 
         [Fact]
+        public void EachOfThreeSetGroupsHasItsOwnPagesAtItsOwnAddresses()
+        {
+            string model = Path.GetTempFileName();
+            File.WriteAllText(model, File.ReadAllText(Path.Combine(TestMachine.Repo, "002_Talvania", "Lib", "DataModels", "RZ-100_v1.20.xml"))
+                .Replace("wFlexLogic=\"+\" SetGrNum=\"2\"", "wFlexLogic=\"-\" SetGrNum=\"3\""));
+            try
+            {
+                Document document = new Document(model, "none", 9600, null);
+                document.MakeDocument();
+                Assert.Equal(new[] { "4096", "4352", "4608" }, new[] { "МТЗ гр1", "МТЗ гр2", "МТЗ гр3" }.Select(page => (string)document.GetDataPageTable(page).Rows[0]["Addr"]));
+                Assert.Equal("4624", (string)document.GetDataPageTable("Логика гр3").Rows[0]["Addr"]);
+            }
+            finally
+            {
+                File.Delete(model);
+            }
+        }
+
+        [Fact]
         public void AutoDetectionReportsAnUnknownVersionAndASilentDevice()
         {
             string image = Path.GetTempFileName();
