@@ -198,16 +198,16 @@ namespace PluginEventHandler01
         private void m_buttonFrmDevice_Click(object sender, EventArgs e)
         {
             m_EventDataTableBindingSource.DataSource = null;
-            // The table is cleared after the worker has started. Its rows are also filled on the
+            // The table is cleared before the worker starts. Its rows are then filled on the
             // worker thread, while the binding source is detached so the grid does not watch the
             // table during the read.
+            m_EventDataSet.EventDataTable.Rows.Clear();
             m_backGroundWorker.RunWorkerAsync();
             // The buttons stay disabled until WorkerCompleted, so a second read or a file load
             // cannot start while the worker is running.
             m_buttonFrmDevice.Enabled = false;
             m_buttonFrmFile.Enabled = false;
             m_buttonSaveFile.Enabled = false;
-            m_EventDataSet.EventDataTable.Rows.Clear();
         }
 
         // обработчик нажатия кнопки "Считать из файла"
@@ -222,7 +222,8 @@ namespace PluginEventHandler01
                 string FileName = OpenFileDlg.FileName;
                 try
                 {
-                    // ReadXml merges the file into the existing rows instead of replacing them.
+                    // The file's rows replace the rows shown.
+                    m_EventDataSet.Clear();
                     m_EventDataSet.ReadXml(FileName);
                     // инициализируем событиями
                     m_EventDataTableBindingSource.DataSource = m_EventDataSet;
@@ -241,8 +242,8 @@ namespace PluginEventHandler01
                 m_backGroundWorker.CancelAsync();
             try
             {
-                // Closing the port makes the pending Modbus call fail, which ends the worker
-                // through an exception even if it never checks CancellationPending.
+                // Closing the port makes the pending Modbus call fail; DoWork stops at its next
+                // record on CancellationPending.
                 m_ModbusCore.PortClose();
             }
             catch (Exception) { }
@@ -272,6 +273,7 @@ namespace PluginEventHandler01
                 m_ModbusCore.PortClose();
             }
             catch (Exception) { }
+            m_ProcessCanceled = true;
         }
 
         private void WorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
@@ -281,15 +283,13 @@ namespace PluginEventHandler01
             m_buttonFrmFile.Enabled = true;
             m_buttonSaveFile.Enabled = true;
             // проверка на ошибки
-            if (e.Error != null)
+            // After Cancel or closing, the error of the read that the port close broke off is not shown.
+            if (e.Error != null && !m_ProcessCanceled)
             {
                 try
                 {
-                    // Only DeviceCommunicationException messages are shown to the user. Any other
-                    // error type fails the cast and is silently dropped.
-                    DeviceCommunicationException DCErr 
-                        = (DeviceCommunicationException)e.Error;
-                    MessageBox.Show(DCErr.Message, "ошибка", 
+                    // Every error that ended the read is shown with its message.
+                    MessageBox.Show(e.Error.Message, "ошибка", 
                         MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
                 catch (Exception) { }
@@ -338,6 +338,7 @@ namespace PluginEventHandler01
             {
                 // увеличиваем значение Progress Bar'а на 1
                 m_ProgressValue = m_ProgressValue + 1;
+                if (m_backGroundWorker.CancellationPending) { e.Cancel = true; return; }
 
                 // записываем в устройство
                 if (!m_ModbusCore.PresetSingleRegister(m_SlaveAddress, m_EventSetReadRegAddr, (UInt16)i))
@@ -380,6 +381,7 @@ namespace PluginEventHandler01
             for (i = TempInt + 1; i < m_EventCount; i++)
             {
                 m_ProgressValue = m_ProgressValue + 1;
+                if (m_backGroundWorker.CancellationPending) { e.Cancel = true; return; }
 
                 // записываем в устройство
                 if (!m_ModbusCore.PresetSingleRegister(m_SlaveAddress, m_EventSetReadRegAddr, (UInt16)i))
@@ -412,14 +414,16 @@ namespace PluginEventHandler01
                 m_EventDataSet.EventDataTable.Rows.Add(Event);
                 m_backGroundWorker.ReportProgress(m_ProgressValue);
             }
+            // A read that ends well closes the port too, as each failure above does.
+            m_ModbusCore.PortClose();
         }
 
         private void ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
             // This reads the shared counter and not e.ProgressPercentage. Progress can pass
-            // m_EventCount when the pointer is at or above EventCount, and a value above Maximum
-            // makes ProgressBar.Value throw.
-            m_progressBar.Value = m_ProgressValue;
+            // m_EventCount when the pointer is at or above EventCount, so the bar stops at its
+            // Maximum.
+            m_progressBar.Value = Math.Min(m_ProgressValue, m_progressBar.Maximum);
         }
 
         // обработчик нажатия на крестик для закрытия формы

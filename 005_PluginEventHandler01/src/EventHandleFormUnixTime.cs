@@ -165,11 +165,11 @@ namespace PluginEventHandler01
         {
             // The grid is detached before the worker starts filling the table in the background.
             this.m_EventDataTableBindingSource.DataSource = null;
+            m_EventDataSet.EventDataTable.Rows.Clear();
             this.m_backGroundWorker.RunWorkerAsync();
             m_buttonFrmDevice.Enabled = false;
             m_buttonFrmFile.Enabled = false;
             m_buttonSaveFile.Enabled = false;
-            m_EventDataSet.EventDataTable.Rows.Clear();
         }
         private void m_buttonFrmFile_Click(object sender, EventArgs e)
         {
@@ -183,6 +183,7 @@ namespace PluginEventHandler01
                 {
                     // Any read or format error is rethrown as a single message about a damaged
                     // file.
+                    m_EventDataSet.Clear();
                     m_EventDataSet.ReadXml(FIleName);
                     m_EventDataTableBindingSource.DataSource = m_EventDataSet;
                     m_EventDataTableBindingSource.DataMember = "EventDataTable";
@@ -195,8 +196,8 @@ namespace PluginEventHandler01
         }
         private void m_buttonCancel_Click(object sender, EventArgs e)
         {
-            // Cancellation is only requested here. DoWork does not poll for it, so closing the
-            // port is what makes the next bus call fail and end the loop.
+            // DoWork stops at its next record on CancellationPending; closing the port breaks off
+            // the bus call in progress.
             if (m_backGroundWorker.IsBusy)
                 m_backGroundWorker.CancelAsync();
             try
@@ -233,6 +234,7 @@ namespace PluginEventHandler01
             }
             catch (Exception)
             { }
+            m_ProcessCanceled = true;
         }
         private void WorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
@@ -240,14 +242,13 @@ namespace PluginEventHandler01
             m_buttonFrmDevice.Enabled = true;
             m_buttonFrmFile.Enabled = true;
             m_buttonSaveFile.Enabled = true;
-            if (e.Error != null)
+            // After Cancel or closing, the error of the read that the port close broke off is not shown.
+            if (e.Error != null && !m_ProcessCanceled)
             {
                 try
                 {
-                    // Only a DeviceCommunicationException is shown. Any other error fails the cast
-                    // and is silently dropped.
-                    DeviceCommunicationException DevComEx = (DeviceCommunicationException)e.Error;
-                    MessageBox.Show(DevComEx.Message, "ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    // Every error that ended the read is shown with its message.
+                    MessageBox.Show(e.Error.Message, "ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
                 catch (Exception)
                 { }
@@ -289,6 +290,7 @@ namespace PluginEventHandler01
                 for (Int32 CycleVar = (Int32)LastEventDataIndex; CycleVar >= 0; CycleVar--) //целью этого цикла является запись событий с устройства в новом порядке
                 {
                     m_ProgressValue++;
+                    if (m_backGroundWorker.CancellationPending) { e.Cancel = true; return; }
                     // The slot index must be written before the block is read. The device returns
                     // the event chosen by this register.
                     Flag = m_ModbusCore.PresetSingleRegister(m_SlaveAddress, m_EventSetReadRegAddr, (UInt16)CycleVar);
@@ -325,6 +327,7 @@ namespace PluginEventHandler01
                 for (Int32 CycleVar = LastEventDataIndex + 1; CycleVar < m_EventCount; CycleVar++) //целью этого цикла является запись событий с устройства в новом порядке
                 {
                     m_ProgressValue++;
+                    if (m_backGroundWorker.CancellationPending) { e.Cancel = true; return; }
                     Flag = m_ModbusCore.PresetSingleRegister(m_SlaveAddress, m_EventSetReadRegAddr, (UInt16)CycleVar);
                     if (!Flag)
                     {
@@ -351,12 +354,14 @@ namespace PluginEventHandler01
                     m_EventDataSet.EventDataTable.Rows.Add(dataRow);
                     this.m_backGroundWorker.ReportProgress(m_ProgressValue);
                 }
+            // A read that ends well closes the port too, as each failure above does.
+            m_ModbusCore.PortClose();
         }
         private void ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
-            // This uses the shared counter, not e.ProgressPercentage. The value must stay within
-            // 0..m_EventCount.
-            m_progressBar.Value = m_ProgressValue;
+            // This uses the shared counter, not e.ProgressPercentage. It passes m_EventCount when
+            // the pointer is at or above EventCount, so the bar stops at its Maximum.
+            m_progressBar.Value = Math.Min(m_ProgressValue, m_progressBar.Maximum);
         }
         #endregion
         #region FormEvents

@@ -419,8 +419,8 @@ namespace PluginEventHandler_v140
                     RdSettings.XmlResolver = null;
                     using (XmlReader XmlRd = XmlReader.Create(FName, RdSettings))
                     {
-                        // ReadXml merges into the existing tables, and the rows already present
-                        // are not cleared first.
+                        // The file's rows replace the rows shown.
+                        m_EventDataSet.Clear();
                         m_EventDataSet.ReadXml(XmlRd);
                     }
                     m_EventDataTableBindingSource.DataSource = m_EventDataSet;
@@ -471,6 +471,7 @@ namespace PluginEventHandler_v140
                 m_ModbusCore.PortClose();
             }
             catch (Exception) { };
+            m_ProcessCanceled = true;
         }
 
         //  Событие завершения чтения данных из устройства или из файла
@@ -481,7 +482,8 @@ namespace PluginEventHandler_v140
             m_buttonFrmFile.Enabled = true;
             m_buttonSaveFile.Enabled = true;
             // Проверка завершения ошибками
-            if (e.Error != null)
+            // After Cancel or closing, the error of the read that the port close broke off is not shown.
+            if (e.Error != null && !m_ProcessCanceled)
             {
                 try
                 {

@@ -432,13 +432,12 @@ namespace PluginEventHandler_v_123_124
             // The grid is unbound before the worker starts adding rows, so the UI thread does not
             // redraw a table being filled from another thread.
             m_EventDataTableBindingSource.DataSource = null;
+            // Rows are cleared before the worker starts adding them.
+            m_EventDataSet.EventDataTable.Rows.Clear();
             m_backGroundWorker.RunWorkerAsync();
             m_buttonFrmDevice.Enabled = false;
             m_buttonFrmFile.Enabled = false;
             m_buttonSaveFile.Enabled = false;
-            // Rows are cleared after the worker is started, so this races with DoWork's first
-            // Rows.Add.
-            m_EventDataSet.EventDataTable.Rows.Clear();
         }
 
         private void m_buttonFrmFile_Click(object sender, EventArgs e)
@@ -451,7 +450,8 @@ namespace PluginEventHandler_v_123_124
                 String BrowsedFile = openFileDialog.FileName;
                 try
                 {
-                    // ReadXml merges into the current dataset without clearing it first.
+                    // The file's rows replace the rows shown.
+                    m_EventDataSet.Clear();
                     m_EventDataSet.ReadXml(BrowsedFile);
                     m_EventDataTableBindingSource.DataSource = m_EventDataSet;
                     m_EventDataTableBindingSource.DataMember = "EventDataTable";
@@ -470,8 +470,8 @@ namespace PluginEventHandler_v_123_124
                 m_backGroundWorker.CancelAsync();
             try
             {
-                // Closing the port makes any bus call in progress fail, which ends DoWork through
-                // an exception rather than through CancellationPending.
+                // Closing the port makes any bus call in progress fail; DoWork stops at its next
+                // record on CancellationPending.
                 m_ModbusCore.PortClose();
             }
             catch (System.Exception)
@@ -507,6 +507,7 @@ namespace PluginEventHandler_v_123_124
             }
             catch (System.Exception)
             { }
+            m_ProcessCanceled = true;
         }
 
         //при окончании выполнения работы
@@ -516,14 +517,13 @@ namespace PluginEventHandler_v_123_124
             m_buttonFrmDevice.Enabled = true;
             m_buttonFrmFile.Enabled = true;
             m_buttonSaveFile.Enabled = true;
-            if (e.Error != null)
+            // After Cancel or closing, the error of the read that the port close broke off is not shown.
+            if (e.Error != null && !m_ProcessCanceled)
             {
                 try
                 {
-                    // Only DeviceCommunicationException messages are shown. Other errors fail the
-                    // cast and are swallowed.
-                    DeviceCommunicationException ex = (DeviceCommunicationException)e.Error;
-                    MessageBox.Show(ex.Message, "ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    // Every error that ended the read is shown with its message.
+                    MessageBox.Show(e.Error.Message, "ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
                 catch (System.Exception)
                 { }
@@ -557,6 +557,7 @@ namespace PluginEventHandler_v_123_124
             for (m = LastEventRegValue; m >= 0; m--)
             {
                 m_ProgressValue++;
+                if (m_backGroundWorker.CancellationPending) { e.Cancel = true; return; }
                 // Each event is read in two steps. First the slot index is written to the select
                 // register, then the event block is read from the event register. Reordering these
                 // steps reads whichever slot was selected before.
@@ -610,6 +611,7 @@ namespace PluginEventHandler_v_123_124
             for (m = (m_EventCount - 1); m > LastEventRegValue; m--)
             {
                 m_ProgressValue++;
+                if (m_backGroundWorker.CancellationPending) { e.Cancel = true; return; }
                 if (!m_ModbusCore.PresetSingleRegister(m_SlaveAddress, m_EventSetReadRegAddr, (UInt16)m))
                 {
                     m_ModbusCore.PortClose();
@@ -645,14 +647,16 @@ namespace PluginEventHandler_v_123_124
                 m_EventDataSet.EventDataTable.Rows.Add(NewRow);
                 m_backGroundWorker.ReportProgress(m_ProgressValue);
             }
+            // A read that ends well closes the port too, as each failure above does.
+            m_ModbusCore.PortClose();
         }
 
         //прогресс сообщения
         private void ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
-            // This reads the shared counter rather than e.ProgressPercentage. The value is at most
-            // EventCount, which is the bar's Maximum.
-            m_progressBar.Value = m_ProgressValue;
+            // This reads the shared counter rather than e.ProgressPercentage. It passes EventCount,
+            // the bar's Maximum, when the pointer is at or above EventCount, so the bar stops there.
+            m_progressBar.Value = Math.Min(m_ProgressValue, m_progressBar.Maximum);
         }
     }
 }

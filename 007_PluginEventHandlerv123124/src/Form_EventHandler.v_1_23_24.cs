@@ -530,14 +530,14 @@ namespace PluginEventHandler_v_123_124
         {
             // Очищаем таблицу
             m_EventDataTableBindingSource.DataSource = null;
+            // Очищаем DataTable
+            m_EventDataSet.EventDataTable.Rows.Clear();
             // Запускаем поток
             m_backGroundWorker.RunWorkerAsync();
             // Сделаем кнопки некликабельными
             m_buttonFrmDevice.Enabled = false;
             m_buttonFrmFile.Enabled = false;
             m_buttonSaveFile.Enabled = false;
-            // Очищаем DataTable
-            m_EventDataSet.EventDataTable.Rows.Clear();
         }
 
         /// <summary>
@@ -569,6 +569,7 @@ namespace PluginEventHandler_v_123_124
                     ReaderSettings.XmlResolver = null;
                     using (XmlReader Reader = XmlReader.Create(FileName, ReaderSettings))
                     {
+                        m_EventDataSet.Clear();
                         m_EventDataSet.ReadXml(Reader);
                     }
                     // The grid is rebound to m_EventDataSet, not to the designer's eventDataSet,
@@ -641,6 +642,7 @@ namespace PluginEventHandler_v_123_124
             try { m_ModbusCore.PortClose(); }
             catch (Exception)
             {}
+            m_ProcessCanceled = true;
         }
 
         /// <summary>
@@ -659,14 +661,13 @@ namespace PluginEventHandler_v_123_124
             m_buttonFrmDevice.Enabled = true;
             m_buttonFrmFile.Enabled = true;
             m_buttonSaveFile.Enabled = true;
-            if (e.Error != null)
+            // After Cancel or closing, the error of the read that the port close broke off is not shown.
+            if (e.Error != null && !m_ProcessCanceled)
             {
                 try
                 {
-                    // Errors that are not DeviceCommunicationException fail the cast and are
-                    // dropped without a message.
-                    DeviceCommunicationException mbce = (DeviceCommunicationException)e.Error;
-                    MessageBox.Show(mbce.Message, "ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    // Every error that ended the read is shown with its message.
+                    MessageBox.Show(e.Error.Message, "ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
                 catch (Exception)
                 { }
@@ -713,6 +714,7 @@ namespace PluginEventHandler_v_123_124
             for (int i = LastAddr; i >= 0; i--)
             {
                 m_ProgressValue++;
+                if (m_backGroundWorker.CancellationPending) { e.Cancel = true; return; }
                 // Указатель на i-ую запись
                 if (!m_ModbusCore.PresetSingleRegister(m_SlaveAddress, m_EventSetReadRegAddr, (ushort)i))
                 {
@@ -768,6 +770,7 @@ namespace PluginEventHandler_v_123_124
             for (int i = m_EventCount - 1; i > LastAddr; i--)
             {
                 m_ProgressValue++;
+                if (m_backGroundWorker.CancellationPending) { e.Cancel = true; return; }
                 // Указатель на i-ую запись
                 if (!m_ModbusCore.PresetSingleRegister(m_SlaveAddress, m_EventSetReadRegAddr, (ushort)i))
                 {
@@ -812,6 +815,8 @@ namespace PluginEventHandler_v_123_124
                     m_backGroundWorker.ReportProgress(m_ProgressValue);
                 }
             }
+            // A read that ends well closes the port too, as each failure above does.
+            m_ModbusCore.PortClose();
         }
 
         /// <summary>
@@ -827,7 +832,7 @@ namespace PluginEventHandler_v_123_124
         {
             // Reads the shared field instead of e.ProgressPercentage; the value may already be
             // ahead of the report that raised this event.
-            m_progressBar.Value = m_ProgressValue;
+            m_progressBar.Value = Math.Min(m_ProgressValue, m_progressBar.Maximum);
         }
         #endregion
     }

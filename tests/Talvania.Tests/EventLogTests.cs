@@ -156,27 +156,76 @@ namespace Talvania.Tests
                 "577.000          10.00 ˚ | 570.000          250.00 ˚ | 575.000          130.00 ˚ | 0.000          - ˚ | 10000000 | 1000", grids[1][1]);
         }
 
-        [Fact]
-        public void CancelStopsTheReadAndFreesThePortForTheMainWindow()
-        {
-            using (new Device())
-            using (TalvaniaMainForm form = App.Start())
-            {
-                App.NewDocument(form, "РЗ-100 версия 1.20");
-                int rows = -1;
-                App.RunTool(form, "Журнал событий (Unix)", f =>
-                {
-                    App.Click(f, "из устройства");
-                    ProgressBar progress = App.All<ProgressBar>(f).Single();
-                    Assert.True(App.WaitFor(() => progress.Value > 0, 10000));
-                    App.Click(f, "Отмена");
-                    Button read = App.All<Button>(f).Single(b => b.Text == "из устройства");
-                    Assert.True(App.WaitFor(() => read.Enabled, 20000));
-                    rows = App.All<DataGridView>(f).Single().Rows.Count;
-                });
-                Assert.Equal(0, rows);
+        private static readonly string[] s_Journals = { "Журнал событий", "Журнал событий (Unix)", "Журнал событий v1.23", "Журнал событий v1.23 (Unix)" };
 
-                Assert.Equal(new[] { "1", "500" }, App.ReadConfigurationPage(form));
+        [Fact]
+        public void CancelStopsTheReadWithNoErrorAndFreesThePortForTheMainWindow()
+        {
+            string image = Path.GetTempFileName();
+            File.WriteAllText(image, File.ReadAllText(Device.ShippedImage)
+                .Replace("<bank name=\"ev005\">", "<bank name=\"ev005\" size=\"800\">").Replace("<bank name=\"ev007\">", "<bank name=\"ev007\" size=\"800\">")
+                .Replace("<bank name=\"ev007u\">", "<bank name=\"ev007u\" size=\"800\">"));
+            try
+            {
+                using (new Device(image))
+                using (TalvaniaMainForm form = App.Start())
+                {
+                    App.NewDocument(form, "РЗ-100 версия 1.20");
+                    foreach (string tool in s_Journals)
+                    {
+                        App.Document(form).m_PluginPropetryTablesList[tool].FirstChild.Attributes["EventCount"].Value = "40";
+                        int rows = -1;
+                        Assert.Empty(App.RunTool(form, tool, f =>
+                        {
+                            App.Click(f, "из устройства");
+                            ProgressBar progress = App.All<ProgressBar>(f).Single();
+                            Assert.True(App.WaitFor(() => progress.Value > 0, 10000));
+                            App.Click(f, "Отмена");
+                            Button read = App.All<Button>(f).Single(b => b.Text == "из устройства");
+                            Assert.True(App.WaitFor(() => read.Enabled, 20000));
+                            App.WaitFor(() => false, 300);
+                            rows = App.All<DataGridView>(f).Single().Rows.Count;
+                        }));
+                        Assert.Equal(0, rows);
+                    }
+
+                    Assert.Equal(new[] { "1", "500" }, App.ReadConfigurationPage(form));
+                }
+            }
+            finally
+            {
+                File.Delete(image);
+            }
+        }
+
+        [Fact]
+        public void AFileLoadedAfterADeviceReadTakesThePlaceOfItsRows()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "talvania-" + Guid.NewGuid().ToString("N") + ".evt");
+            try
+            {
+                using (new Device())
+                using (TalvaniaMainForm form = App.Start())
+                {
+                    App.NewDocument(form, "РЗ-100 версия 1.20");
+                    foreach (string tool in s_Journals.Concat(new[] { "События и аварии" }))
+                    {
+                        List<string[]> read = null, loaded = null;
+                        App.RunTool(form, tool, f =>
+                        {
+                            read = ReadFromDevice(f);
+                            App.Click(f, "Сохранить");
+                            App.Click(f, "из файла");
+                            App.Click(f, "из файла");
+                            loaded = App.All<DataGridView>(f).Select(App.Rows).ToList();
+                        }, file, file, file);
+                        Assert.Equal(read, loaded);
+                    }
+                }
+            }
+            finally
+            {
+                File.Delete(file);
             }
         }
 
