@@ -194,8 +194,6 @@ namespace PluginRecReader01
             GetCaliberFactors();
             //закрытие связи
             m_ModbusCore.PortClose();
-            //обработанные данные
-            m_RecordData = Response;
         }
         /// <summary>
         /// Вычисление калибровочных коэффициентов
@@ -237,6 +235,7 @@ namespace PluginRecReader01
                     //проверка на наличие ошибок чтения
                     if (Buf == null)
                     {
+                        m_ModbusCore.PortClose();
                         throw new DeviceCommunicationException("ошибка чтения значения из регистра, адрес: " + m_AnalogChnlList[i].KCFactorAddr.ToString());
                     }
                     //записываем коэффициент KC
@@ -651,12 +650,13 @@ namespace PluginRecReader01
         private void m_ReaderForm_FormClosing(object sender, FormClosingEventArgs e)
         {
 
-            // Closing the form asks the worker to stop and closes the port. The worker never
-            // checks CancellationPending, so it runs until the next bus failure.
+            // Closing the form asks the worker to stop and closes the port. The worker stops at
+            // its next page on CancellationPending.
             if (m_BackGroundWorker.IsBusy)
                 m_BackGroundWorker.CancelAsync();
             if (m_ModbusCore.IsOpen)
                 m_ModbusCore.PortClose();
+            m_ReadingCancelled = true;
         }
         /// <summary>
         /// Событие возникающее после окончания процесса считывания данных из регистратора
@@ -667,16 +667,13 @@ namespace PluginRecReader01
         {
             //удаление информации о процессе
             m_ReaderForm.m_progressBar.Value = 0;
-            //обработка ошибок связи
-            if (e.Error != null)
+            //обработка ошибок связи; после отмены ошибка прерванного обмена не показывается
+            if (e.Error != null && !m_ReadingCancelled)
             {
                 try
                 {
                     #region
-                    // Any error that is not a DeviceCommunicationException fails the cast and is
-                    // silently swallowed by the empty catch.
-                    DeviceCommunicationException ex = (DeviceCommunicationException)e.Error;
-                    System.Windows.Forms.MessageBox.Show(ex.Message, "ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    System.Windows.Forms.MessageBox.Show(e.Error.Message, "ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     #endregion
                 }
                 catch
@@ -697,7 +694,7 @@ namespace PluginRecReader01
                     //запись файла конфигурации
                     CreateCFGFile(FileConfigPath);
                     //полный путь файла данных
-                    FileConfigPath = FileConfigPath.Replace(".cfg", ".dat");
+                    FileConfigPath = Path.ChangeExtension(FileConfigPath, ".dat");
                     //запись файла данных
                     CreateDATFile(FileConfigPath);
                 }
@@ -752,6 +749,7 @@ namespace PluginRecReader01
             //в процессе считывания данных
             for (int PageIndex = 0; PageIndex < m_PageCount; PageIndex++)
             {
+                if (m_BackGroundWorker.CancellationPending) { e.Cancel = true; return; }
                 //запись в регистр номер страницы
                 Success = m_ModbusCore.PresetSingleRegister(m_SlaveAddress, m_PageSetRegAddr, (ushort)(PageIndex));
                 if (Success == false)
@@ -876,8 +874,8 @@ namespace PluginRecReader01
             //отображене состояния кнопок 
             m_ReaderForm.m_buttonCancel.Enabled = false;
             m_ReaderForm.m_buttonReadRec.Enabled = true;
-            // Cancelling only closes the port. The running DoWork then fails on its next bus call,
-            // and that error is reported through RunWorkerCompleted.
+            // Cancelling closes the port; the running DoWork stops at its next page, and the error
+            // of the exchange the close broke off is not reported.
             if (m_BackGroundWorker.IsBusy)
                 m_BackGroundWorker.CancelAsync();
             if (m_ModbusCore.IsOpen)
@@ -892,9 +890,10 @@ namespace PluginRecReader01
         /// <param name="e"></param>
         private void m_buttonReadRec_Click(object sender, EventArgs e)
         {
+            // A read still stopping after Cancel is let end first: RunWorkerAsync throws while the
+            // worker is busy.
+            if (m_BackGroundWorker.IsBusy) return;
             m_ReaderForm.m_buttonCancel.Enabled = true;
-            // RunWorkerAsync throws if the worker is still busy. Disabling the button afterwards
-            // limits repeat clicks.
             m_BackGroundWorker.RunWorkerAsync();
             m_ReaderForm.m_buttonReadRec.Enabled = false;
         }

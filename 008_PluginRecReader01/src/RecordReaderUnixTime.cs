@@ -186,7 +186,6 @@ namespace PluginRecReader01
 
             GetCaliberFactors();
             m_ModbusCore.PortClose();
-            m_RecordData = Responce;
         }
 
         void IRecordReader.CreateFileEntry(string FilePath)
@@ -232,6 +231,7 @@ namespace PluginRecReader01
                     RegContent = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, m_AnalogChnlList[i].KCFactorAddr, 1, 0x03);
                     if (RegContent == null)
                     {
+                        m_ModbusCore.PortClose();
                         throw new DeviceCommunicationException("ошибка чтения значения из регистра, адрес: " + m_AnalogChnlList[i].KCFactorAddr.ToString());
                     }
 
@@ -300,12 +300,9 @@ namespace PluginRecReader01
             ushort TimeStampValue = ModbusCore.BufferToUInt16(TimeStampAddress);
             if (TimeStampValue != RecordIndex)
             {
-                // The device answered for a different record than the one requested, so control
-                // passes to ISpecDataFromatHandler.ReadItemValue through a cast of this object;
-                // the cast throws InvalidCastException unless the class also implements that
-                // interface.
-                ISpecDataFromatHandler FormatIface = (ISpecDataFromatHandler)this;
-                FormatIface.ReadItemValue();
+                // The device answered for a different record than the one requested.
+                m_ModbusCore.PortClose();
+                throw new DeviceCommunicationException("несоответствие номера записи, адрес: " + m_DateAndTimeRequestRegAddr.ToString());
             }
 
 
@@ -351,11 +348,11 @@ namespace PluginRecReader01
             
 
             byte[] TransultAddrAddress = new byte[2];
-            // Bytes 10 and 11 of the raw reply carry the trigger key, looked up in the event table
-            // loaded from the device description; an unknown key shows as "no record", which the
-            // grid then uses to disable reading that row.
-            TransultAddrAddress[0] = TimeStampAddr[10];
-            TransultAddrAddress[1] = TimeStampAddr[11];
+            // Bytes 12 and 13 of the raw reply, after the time's seconds and milliseconds, carry
+            // the trigger key, looked up in the event table loaded from the device description; an
+            // unknown key shows as "no record", which the grid then uses to disable reading that row.
+            TransultAddrAddress[0] = TimeStampAddr[12];
+            TransultAddrAddress[1] = TimeStampAddr[13];
 
 
             ushort TransultAddr = ModbusCore.BufferToUInt16(TransultAddrAddress);
@@ -668,20 +665,19 @@ namespace PluginRecReader01
             // Closing the form asks the worker to stop and releases the port.
             if (m_BackGroundWorker.IsBusy) m_BackGroundWorker.CancelAsync();
             if (m_ModbusCore.IsOpen) m_ModbusCore.PortClose();
+            m_ReadingCancelled = true;
         }
 
         private void m_BackGroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             m_ReaderForm.m_progressBar.Value = 0;
 
-            if (e.Error != null)
+            // Every error is shown, except the one of the exchange that Cancel or closing broke off.
+            if (e.Error != null && !m_ReadingCancelled)
             {
-                // Errors that are not DeviceCommunicationException fail the cast and are swallowed
-                // here, so the user sees no message for them.
                 try
                 {
-                    DeviceCommunicationException DCEx = (DeviceCommunicationException)e.Error;
-                    MessageBox.Show(DCEx.Message, "ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    MessageBox.Show(e.Error.Message, "ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
                 catch (System.Exception)
                 {
@@ -701,9 +697,8 @@ namespace PluginRecReader01
                 {
                     string RecordFilePath = SaveRecDlg.FileName;
                     CreateCFGFile(RecordFilePath);
-                    // The DAT file takes the CFG name with ".cfg" replaced by ".dat"; Replace
-                    // changes every occurrence in the path, not only the extension.
-                    RecordFilePath = RecordFilePath.Replace(".cfg", ".dat");
+                    // The DAT file takes the CFG name with its extension changed to ".dat".
+                    RecordFilePath = Path.ChangeExtension(RecordFilePath, ".dat");
                     CreateDATFile(RecordFilePath);
                 }
             }
@@ -751,6 +746,7 @@ namespace PluginRecReader01
             
             for( i=0; i < m_PageCount; i++)
             {
+                if (m_BackGroundWorker.CancellationPending) { e.Cancel = true; return; }
                 IsGood = m_ModbusCore.PresetSingleRegister(m_SlaveAddress, m_PageSetRegAddr, (ushort)i);
                 if (!IsGood)
                 {
@@ -890,8 +886,8 @@ namespace PluginRecReader01
             if (m_ModbusCore.IsOpen)
                 m_ModbusCore.PortClose();
             
-            // The port is closed right after the cancel request, so a running download will
-            // usually fail on its next exchange.
+            // The port is closed right after the cancel request; a running download stops at its
+            // next page, and the error of the exchange the close broke off is not shown.
             m_ReadingCancelled = true;
 
 
@@ -899,10 +895,11 @@ namespace PluginRecReader01
 
         private void m_buttonReadRec_Click(object sender, EventArgs e)
         {
+            // RunWorkerAsync throws if the worker is still busy, which is why the read button is
+            // disabled until the user cancels, and a read still stopping after Cancel ends first.
+            if (m_BackGroundWorker.IsBusy) return;
             m_ReaderForm.m_buttonCancel.Enabled = true;
 
-            // RunWorkerAsync throws if the worker is still busy, which is why the read button is
-            // disabled until the user cancels.
             m_BackGroundWorker.RunWorkerAsync();
             m_ReaderForm.m_buttonReadRec.Enabled = false;
         }

@@ -131,7 +131,6 @@ namespace PluginRecReader
             this.GetCaliberFactors();
 
             m_ModbusCore.PortClose();
-            this.m_RecordData = ResponceBuffer;
         }
 
         /// <summary>
@@ -488,20 +487,19 @@ namespace PluginRecReader
             // would close it otherwise.
             if (m_BackGroundWorker.IsBusy) m_BackGroundWorker.CancelAsync();
             if (m_ModbusCore.IsOpen) m_ModbusCore.PortClose();
+            m_ReadingCancelled = true;
         }
 
         private void m_BackGroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             m_ReaderForm.m_progressBar.Value = 0;
 
-            // The cast succeeds only for DeviceCommunicationException. Any other error falls into
-            // the catch and no message is shown.
-            if (e.Error != null)
+            // Every error is shown, except the one of the exchange that Cancel or closing broke off.
+            if (e.Error != null && !m_ReadingCancelled)
             {
                 try
                 {                
-                    DeviceCommunicationException ex = (DeviceCommunicationException)e.Error;
-                    MessageBox.Show(ex.Message, "ошибка", MessageBoxButtons.OK, MessageBoxIcon.Stop);
+                    MessageBox.Show(e.Error.Message, "ошибка", MessageBoxButtons.OK, MessageBoxIcon.Stop);
                 }
                 catch (Exception) {;}
             }
@@ -517,7 +515,7 @@ namespace PluginRecReader
                     string Path = SFD.FileName;
                     this.CreateCFGFile(Path);
                     // The .dat file takes the same name as the chosen .cfg file.
-                    Path = Path.Replace(".cfg", ".dat");
+                    Path = System.IO.Path.ChangeExtension(Path, ".dat");
                     this.CreateDATFile(Path);
                 }
             }
@@ -553,6 +551,7 @@ namespace PluginRecReader
             // чтение данных
             for (int PageIndex = 0; PageIndex < m_PageCount; PageIndex++)
             {
+                if (m_BackGroundWorker.CancellationPending) { e.Cancel = true; return; }
                 //Запись страницы, которую необходимо прочесть
                 if (!m_ModbusCore.PresetSingleRegister(m_SlaveAddress, m_PageSetRegAddr, (ushort)PageIndex))
                 { m_ModbusCore.PortClose(); throw new DeviceCommunicationException("ошибка записи в регистр, адрес: " + m_PageSetRegAddr.ToString()); }
@@ -655,7 +654,8 @@ namespace PluginRecReader
         {
             this.m_ReaderForm.m_buttonCancel.Enabled = false;
             this.m_ReaderForm.m_buttonReadRec.Enabled = true;
-            // Closes the port at once as well as asking the worker to stop.
+            // Closes the port at once as well as asking the worker to stop; it stops at its next
+            // page.
             if (this.m_BackGroundWorker.IsBusy) m_BackGroundWorker.CancelAsync();
             if (this.m_ModbusCore.IsOpen) m_ModbusCore.PortClose();
             m_ReadingCancelled = true;
@@ -663,9 +663,10 @@ namespace PluginRecReader
 
         private void m_buttonReadRec_Click(object sender, EventArgs e)
         {
-            this.m_ReaderForm.m_buttonCancel.Enabled = true;
             // RunWorkerAsync throws if the worker is already busy, so the read button is disabled
-            // while a read is running.
+            // while a read is running, and a read still stopping after Cancel ends first.
+            if (this.m_BackGroundWorker.IsBusy) return;
+            this.m_ReaderForm.m_buttonCancel.Enabled = true;
             this.m_BackGroundWorker.RunWorkerAsync();
             this.m_ReaderForm.m_buttonReadRec.Enabled = false;
         }

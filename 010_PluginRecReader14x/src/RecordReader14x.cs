@@ -41,7 +41,7 @@ namespace PluginRecReader14x
         public string cs_NoRecMessage = "запись отсутствует";
         //-------------------------------------------------------------
         private bool m_ReadingComplete, m_ReadingCancelled;
-        Int32 m_DataReadProgress;
+        Int32 m_DataReadProgress, m_ReadRecordIndex;
         private BackgroundWorker m_BackGroundWorker;
         private RecReaderForm m_ReaderForm;
         XmlNode m_RecordPropertiesXMLData, m_RecordChannelsXMLData;
@@ -158,6 +158,7 @@ namespace PluginRecReader14x
                     buffer = this.m_ModbusCore.ReadHoldingRegisters(this.m_SlaveAddress, this.m_AnalogChnlList[I].KCFactorAddr, 1, 3);
                     if (buffer == null)
                     {
+                        this.m_ModbusCore.PortClose();
                         throw new ModbusCoreNS.DeviceCommunicationException("ошибка чтения значения из регистра, адрес: " + this.m_AnalogChnlList[I].KCFactorAddr);
                     }
                     kc = (float)this.m_ModbusCore.BufferToHi_0Lo(buffer);
@@ -282,9 +283,8 @@ namespace PluginRecReader14x
         {
             NumberFormatInfo nfi = new NumberFormatInfo();
             nfi.NumberDecimalSeparator = ".";
-            // The record is found from the selected grid row, so a row must be selected; row 0
-            // maps to record 1.
-            Int32 RecordIndex = this.m_ReaderForm.m_dataGridView.Rows.IndexOf(this.m_ReaderForm.m_dataGridView.SelectedRows[0]) + 1;
+            // The record is the one the download read, whatever row is selected now.
+            Int32 RecordIndex = this.m_ReadRecordIndex;
             OscRecord rectemp = this.m_RecAr[RecordIndex - 1];
 
             // The name is built by cutting the last four characters, so FilePath is expected to
@@ -367,7 +367,7 @@ namespace PluginRecReader14x
             NumberFormatInfo nfi = new NumberFormatInfo();
             nfi.NumberDecimalSeparator = ".";
             StreamWriter sw = new StreamWriter(FilePath, false, Encoding.ASCII);
-            Int32 RecordIndex = this.m_ReaderForm.m_dataGridView.Rows.IndexOf(this.m_ReaderForm.m_dataGridView.SelectedRows[0]) + 1;
+            Int32 RecordIndex = this.m_ReadRecordIndex;
             OscRecord rectemp = this.m_RecAr[RecordIndex - 1];
             Int32 PtPerRec = this.m_OscStat.PtPerRec;
             double TimeFromStartOfRecord = 20 * ((double)rectemp.Decim / 32);
@@ -694,13 +694,15 @@ namespace PluginRecReader14x
                 this.m_BackGroundWorker.CancelAsync();
             if (this.m_ModbusCore.IsOpen)
                 this.m_ModbusCore.PortClose();
+            this.m_ReadingCancelled = true;
         }//m_ReaderForm_FormClosing
         void m_BackGroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             this.m_ReaderForm.m_progressBar.Value = 0;
             // Any error that is not a device communication error is shown without detail, and the
-            // save step is skipped.
-            if (e.Error != null)
+            // save step is skipped. The error of the exchange that Cancel or closing broke off is
+            // not shown.
+            if (e.Error != null && !this.m_ReadingCancelled)
             {
                 try
                 {
@@ -766,6 +768,7 @@ namespace PluginRecReader14x
             this.m_ReadingCancelled = false;
 
             int RecordIndex = this.m_ReaderForm.m_dataGridView.Rows.IndexOf(this.m_ReaderForm.m_dataGridView.SelectedRows[0]) + 1;
+            this.m_ReadRecordIndex = RecordIndex;
             Byte[] dataBuff = new Byte[this.m_OscStat.SmpLength * this.m_OscStat.RespSmpNum];
 
             if (!this.m_ModbusCore.PortOpen())
@@ -785,7 +788,7 @@ namespace PluginRecReader14x
             if (rectemp.UnixT != tempMSs)
             {
                 this.AddLogMessage("TimeMismatch on start");
-                this.ReadRecordsList();
+                this.m_ReaderForm.Invoke(new MethodInvoker(this.ReadRecordsList));
                 this.m_ModbusCore.PortClose();
                 throw new ModbusCoreNS.DeviceCommunicationException("На устройство произошла перезапись данных регистратора. Повторите выбор записи для загрузки");
             }
@@ -804,6 +807,7 @@ namespace PluginRecReader14x
             Int32 registerPageSize;
             for (int i = 0; i < this.m_OscStat.PtPerRec; )
             {
+                if (this.m_BackGroundWorker.CancellationPending) { e.Cancel = true; return; }
                 j = 0;
                 registerPageSize = this.m_OscStat.RespSmpNum;
                 // The last request is shortened so exactly PtPerRec samples are read, e.g. 1000
@@ -843,7 +847,7 @@ namespace PluginRecReader14x
             this.ReadFromDevRecordAttr((UInt16)RecordIndex);
             if (rectemp.UnixT != this.m_RecAr[RecordIndex - 1].UnixT)
             {
-                this.ReadRecordsList();
+                this.m_ReaderForm.Invoke(new MethodInvoker(this.ReadRecordsList));
                 this.m_ModbusCore.PortClose();
                 throw new ModbusCoreNS.DeviceCommunicationException("Во время чтения на устройство произошла перезапись данных регистратора. Пожалуйста, повторите считывание");
             }
@@ -927,7 +931,10 @@ namespace PluginRecReader14x
                 this.m_ReaderForm.m_dataGridView.Rows[i - 1].Cells[2].Value = this.m_TimeFinishStr;
                 this.m_ReaderForm.m_dataGridView.Rows[i - 1].Cells[3].Value = this.m_TimeTrigStr;
                 this.m_ReaderForm.m_dataGridView.Rows[i - 1].Cells[4].Value = this.m_RecordActivatorStr;
-                this.m_ProgrForm.IncrementProgress(null, null);
+                // After the list is read the progress form is closed; a refresh during a download
+                // leaves it alone.
+                if (!this.m_ProgrForm.IsDisposed)
+                    this.m_ProgrForm.IncrementProgress(null, null);
             }
         }
 
@@ -939,12 +946,16 @@ namespace PluginRecReader14x
                 this.m_BackGroundWorker.CancelAsync();
             if (this.m_ModbusCore.IsOpen)
                 this.m_ModbusCore.PortClose();
-            // This flag is set last, after the port is already closed.
+            // This flag is set last, after the port is already closed; the worker stops at its next
+            // request.
             this.m_ReadingCancelled = true;
         }//m_buttonCancel_Click
 
         void m_buttonReadRec_Click(object sender, EventArgs e)
         {
+            // RunWorkerAsync throws while the worker is busy: a read still stopping after Cancel
+            // ends first.
+            if (this.m_BackGroundWorker.IsBusy) return;
             this.m_ReaderForm.m_buttonCancel.Enabled = true;
             this.m_BackGroundWorker.RunWorkerAsync();
             this.m_ReaderForm.m_buttonReadRec.Enabled = false;

@@ -83,11 +83,26 @@ namespace Talvania.Tests
         public void RecordReaderUnixTimeListsRecordsAndWritesComtrade()
         {
             Assert.Equal(new[] {
-                "1 | 15/03/26,08:05:08.988 | 15/03/26,08:05:09.001 | Пуск по току",
-                "2 | 01/04/26,11:59:59.989 | 01/04/26,12:00:00.002 | Внешний пуск",
+                "1 | 15/03/26,08:05:09.107 | 15/03/26,08:05:09.120 | Пуск по току",
+                "2 | 01/04/26,12:00:00.487 | 01/04/26,12:00:00.500 | Внешний пуск",
                 "3 | время не указано | время не указано | запись отсутствует" }, ListAndDownload("Осциллограммы (Unix)", 2, 0));
-            Assert.Equal(new[] { "03/15/26,08:05:08", "03/15/26,08:05:09" }, Written(".cfg").Skip(9).Take(2));
+            Assert.Equal(new[] { "03/15/26,08:05:09", "03/15/26,08:05:09" }, Written(".cfg").Skip(9).Take(2));
             Assert.Equal(s_Samples1, Written(".dat"));
+        }
+
+        [Fact]
+        public void RecordReaderUnixTimeRefusesAnAnswerForAnotherRecord()
+        {
+            string image = Path.Combine(m_Folder, "device.xml");
+            System.IO.File.WriteAllText(image, System.IO.File.ReadAllText(Device.ShippedImage).Replace(
+                "<window addr=\"0x2301\" size=\"7\" bank=\"rt008u\" base=\"-14\" select=\"0x2300*14\"/>",
+                "<window addr=\"0x2301\" size=\"7\" bank=\"rt008u\" select=\"0x2300*14\"/><clear on=\"0x2300\" reg=\"0x2300\"/>"));
+            using (new Device(image))
+            using (TalvaniaMainForm form = App.Start())
+            {
+                App.NewDocument(form, "РЗ-100 версия 1.20");
+                Assert.Equal(new[] { "ошибка: несоответствие номера записи, адрес: 8960" }, App.RunTool(form, "Осциллограммы (Unix)", f => { }));
+            }
         }
 
         [Fact]
@@ -122,20 +137,68 @@ namespace Talvania.Tests
         }
 
         [Fact]
+        public void RecordReader14xSavesTheRecordItReadWhenAnotherRowIsSelectedMeanwhile()
+        {
+            string cfg = Path.Combine(m_Folder, "record.cfg");
+            using (new Device())
+            using (TalvaniaMainForm form = App.Start())
+            {
+                App.NewDocument(form, "РЗ-100 версия 1.20");
+                Assert.Empty(App.RunTool(form, "Осциллограммы 14x", f =>
+                {
+                    DataGridView grid = App.All<DataGridView>(f).Single();
+                    App.ClickRow(grid, 0);
+                    App.Click(f, "Загрузить");
+                    System.Threading.Thread.Sleep(300);
+                    App.ClickRow(grid, 1);
+                    Assert.True(App.WaitFor(() => System.IO.File.Exists(Path.ChangeExtension(cfg, ".dat")), 20000));
+                    App.WaitFor(() => false, 300);
+                }, cfg));
+            }
+            Assert.Equal("03/15/26,08:05:09.117000", Written(".cfg")[9]);
+        }
+
+        [Fact]
+        public void RecordReader14xRefreshesItsListWhenTheDeviceOverwroteTheRecord()
+        {
+            using (new Device())
+            using (TalvaniaMainForm form = App.Start())
+            {
+                App.NewDocument(form, "РЗ-100 версия 1.20");
+                string[] listed = null;
+                List<string> messages = App.RunTool(form, "Осциллограммы 14x", f =>
+                {
+                    ModbusCoreNS.ModbusCore core = App.Private<DDBInterface.BasicDDBInterface>(App.Document(form), "m_DDBInterface").MODBUSCore;
+                    core.PortOpen();
+                    core.PresetSingleRegister(1, 0x30FF, 1);
+                    core.PresetSingleRegister(1, 0x3106, 0x6A00);
+                    core.PortClose();
+                    DataGridView grid = App.All<DataGridView>(f).Single();
+                    App.ClickRow(grid, 0);
+                    App.Click(f, "Загрузить");
+                    App.WaitFor(() => false, 1500);
+                    listed = App.Rows(grid);
+                });
+                Assert.Equal(new[] { "ошибка: не удалось прочитать запись. На устройство произошла перезапись данных регистратора. Повторите выбор записи для загрузки" }, messages);
+                Assert.NotEqual("15/03/26,08:05:09.120", listed[0].Split(new[] { " | " }, StringSplitOptions.None)[3]);
+            }
+        }
+
+        [Fact]
         public void InterruptAndClosingFreeThePortForTheMainWindow()
         {
             using (new Device())
             using (TalvaniaMainForm form = App.Start())
             {
                 App.NewDocument(form, "РЗ-100 версия 1.20");
-                App.RunTool(form, "Осциллограммы 14x", f =>
+                Assert.Empty(App.RunTool(form, "Осциллограммы 14x", f =>
                 {
                     App.ClickRow(App.All<DataGridView>(f).Single(), 0);
                     App.Click(f, "Загрузить");
                     App.Click(f, "Прервать");
                     Assert.True(App.All<Button>(f).Single(b => b.Text == "Загрузить").Enabled);
                     App.WaitFor(() => false, 500);
-                }, Path.Combine(m_Folder, "record.cfg"));
+                }, Path.Combine(m_Folder, "record.cfg")));
                 Assert.Equal(new[] { "1", "500" }, App.ReadConfigurationPage(form));
             }
         }
