@@ -73,16 +73,16 @@ namespace PluginTimeSyncroniser
             // sent.
             byte[] buf = new byte[m_RegCount * 2];
 
+            // The clock is read once, so every field comes from the same instant.
+            DateTime Now = DateTime.Now;
             // Two-digit year, for example 2024 gives 24.
-            buf[m_YearPos] = (byte)(DateTime.Now.Year - 2000);
-            buf[m_MonthPos] = (byte)DateTime.Now.Month;
-            buf[m_DayPos] = (byte)DateTime.Now.Day;
+            buf[m_YearPos] = (byte)(Now.Year - 2000);
+            buf[m_MonthPos] = (byte)Now.Month;
+            buf[m_DayPos] = (byte)Now.Day;
             
-            // DateTime.Now is read again for each field, so a rollover between reads can mix
-            // values.
-            buf[m_HourPos] = (byte)DateTime.Now.Hour;
-            buf[m_MinutePos] = (byte)DateTime.Now.Minute;
-            buf[m_SecondPos] = (byte)DateTime.Now.Second;
+            buf[m_HourPos] = (byte)Now.Hour;
+            buf[m_MinutePos] = (byte)Now.Minute;
+            buf[m_SecondPos] = (byte)Now.Second;
             
             bool bRes = m_ModbusCore.PresetMultipleRegisters(
                 m_SlaveAddr, 

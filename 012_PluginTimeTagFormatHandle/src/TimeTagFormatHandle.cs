@@ -163,7 +163,10 @@ namespace PluginTimeTagFormatHandle
                 if (m_MustPresetIndex)
                 {
                     if (!m_ModbusCore.PresetSingleRegister(m_SlaveAddr, m_RegAddr, m_RecordIndex))
+                    {
+                        m_ModbusCore.PortClose();
                         throw new DeviceCommunicationException("ошибка записи в регистр, адрес:");
+                    }
                     // One extra register is read to hold the echoed record number, which comes
                     // before the date fields.
                     RespLength++;

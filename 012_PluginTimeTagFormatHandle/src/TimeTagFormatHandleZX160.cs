@@ -161,7 +161,10 @@ namespace PluginTimeTagFormatHandle
                 if (m_MustPresetIndex)
                 {
                     if (!m_ModbusCore.PresetSingleRegister(m_SlaveAddr, m_RegAddr, m_RecordIndex))
+                    {
+                        m_ModbusCore.PortClose();
                         throw new DeviceCommunicationException("ошибка записи в регистр, адрес:");
+                    }
                     // The extra register carries the echoed record number in front of the date
                     // bytes.
                     RespLength++;

@@ -385,11 +385,20 @@ namespace TerminalMonitorTool
 
         /// <summary>
         /// System.Timers.Timer raises this on a thread-pool thread, not the UI thread, so the grid
-        /// updates in SendInquiry run off the UI thread.
+        /// updates in SendInquiry run off the UI thread. A tick that comes while the last poll
+        /// still runs is skipped, so polls never share the link.
         /// </summary>
         private void m_DataUpdateTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
-            SendInquiry();
+            if (!System.Threading.Monitor.TryEnter(m_DataUpdateTimer)) return;
+            try
+            {
+                SendInquiry();
+            }
+            finally
+            {
+                System.Threading.Monitor.Exit(m_DataUpdateTimer);
+            }
         }
         
         private void _item_Click(object sender, EventArgs e)
@@ -407,6 +416,7 @@ namespace TerminalMonitorTool
             m_DataUpdateTimer.Stop();
             PresetCoilForm frmCoil = new PresetCoilForm(m_BO_Table, m_TerminalMonitorInterfaceController);
             frmCoil.ShowDialog();
+            frmCoil.Dispose();
             m_DataUpdateTimer.Start();
         }
         /// <summary>
@@ -415,6 +425,7 @@ namespace TerminalMonitorTool
         /// </summary>
         private void TerminalMonitor_Disposed(object sender, System.EventArgs e)
         {
+            m_DataUpdateTimer.Dispose();
             m_ModbusCore.PortClose();
         }
         #endregion

@@ -45,10 +45,15 @@ namespace TerminalMonitorTool_v_05
                     // The coil index is the position of the selected name in the list, matching
                     // the order of the names passed in.
                     ushort CoilIndex = (ushort)comboBox_Coils.Items.IndexOf(comboBox_Coils.Text);
-                    // If this call throws, the release below is skipped and the semaphore stays
-                    // taken.
-                    m_TerminalMonitorDataInterfaceController.CommSetCoilState(CoilIndex, true);
-                    ComUseSem.Release();
+                    // The semaphore is released even when this call throws.
+                    try
+                    {
+                        m_TerminalMonitorDataInterfaceController.CommSetCoilState(CoilIndex, true);
+                    }
+                    finally
+                    {
+                        ComUseSem.Release();
+                    }
                 }
                 else
                     MessageBox.Show("не удалось выполнить команду ", "ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -63,8 +68,14 @@ namespace TerminalMonitorTool_v_05
                 if (ComUseSem.WaitOne(500, fExitSynchDomain))
                 {
                     ushort CoilIndex = (ushort)comboBox_Coils.Items.IndexOf(comboBox_Coils.Text);
-                    m_TerminalMonitorDataInterfaceController.CommSetCoilState(CoilIndex, false);
-                    ComUseSem.Release();
+                    try
+                    {
+                        m_TerminalMonitorDataInterfaceController.CommSetCoilState(CoilIndex, false);
+                    }
+                    finally
+                    {
+                        ComUseSem.Release();
+                    }
                 }
                 else
                     MessageBox.Show("не удалось выполнить команду ", "ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);

@@ -330,13 +330,13 @@ namespace TerminalMonitorTool_v_05
                         TabPageWidth += (int)graph.MeasureString(Page.Text, m_TabControl.Font).Width
                                          + Page.Margin.Left + Page.Margin.Right;
                     }
+                    graph.Dispose();
                     // Ten pixels are added as slack so the last tab header is not clipped.
                     TabPageWidth += 10;
 
-                    // The window is widened to the total width of the tab headers only when twice
-                    // that width exceeds the tab control width. Otherwise the current size is
-                    // kept.
-                    if (2 * TabPageWidth > m_TabControl.Width)
+                    // The window is widened to the total width of the tab headers only when that
+                    // width exceeds the tab control width. Otherwise the current size is kept.
+                    if (TabPageWidth > m_TabControl.Width)
                         ClientSize = new Size (TabPageWidth, ClientSize.Height);
 
                     m_TabPageAllSig.Controls.Add(m_SignalGridAll);
@@ -509,8 +509,10 @@ namespace TerminalMonitorTool_v_05
         {
             m_DataUpdateTimer.Stop();
             // The wait gives an in-progress poll up to a second to finish before the link is
-            // closed. The result is not checked, so closing goes ahead regardless.
+            // closed. The result is not checked, so closing goes ahead regardless. The poll
+            // restarts the timer when it ends, so it is stopped again.
             SigReadSem.WaitOne(1000);
+            m_DataUpdateTimer.Stop();
             m_TerminalMonitorInterfaceController.CommClose();
         }
 

@@ -95,17 +95,16 @@ namespace TerminalMonitorTool_v_05
 
                 if (InpStatusAr != null)
                 {
-                    // The returned bit buffer is folded into one 16-bit word, so only the first 16
-                    // signals can be read this way; for SignalCount above 16 the mask shifts to
-                    // zero and every later entry reads false.
-                    ushort InpStatusWord = (ushort)ModbusCore.BufferBitMaskToUint64(InpStatusAr);
+                    // The returned bit buffer is folded into one 64-bit word, so up to 64 signals
+                    // can be read this way.
+                    ulong InpStatusWord = ModbusCore.BufferBitMaskToUint64(InpStatusAr);
 
-                    ushort BitMask = 0x0001;
+                    ulong BitMask = 0x0001;
                     Table[0] = true;
 
                     for (int i = 1; i <= SignalCount; ++i)
                     {
-                        ushort InpStatusState = (ushort)(InpStatusWord & BitMask);
+                        ulong InpStatusState = InpStatusWord & BitMask;
 
                         if (InpStatusState == 0)
                             Table[i] = false;

@@ -91,6 +91,27 @@ namespace Talvania.Tests
         }
 
         [Fact]
+        public void Monitor05ReadsTheSignalsOfATableBeyondSixteen()
+        {
+            using (new Device())
+            using (TalvaniaMainForm form = App.Start())
+            {
+                App.NewDocument(form, "РЗ-100 версия 1.20");
+                System.Xml.XmlNode inputs = App.Document(form).m_PluginPropetryTablesList["Монитор сигналов v05"].FirstChild.ChildNodes[1];
+                for (int i = 4; i <= 18; i++)
+                {
+                    System.Xml.XmlElement signal = inputs.OwnerDocument.CreateElement("Signal");
+                    signal.SetAttribute("Name", "Вход " + i);
+                    inputs.AppendChild(signal);
+                }
+                string[] lamps = null;
+                Assert.Empty(App.RunTool(form, "Монитор сигналов v05", f => lamps = Lamps(f)));
+                // Inputs 17 and 18 are bits 0 and 1 of the next register, the relays' (Реле 1 -, Реле 2 +).
+                Assert.EndsWith("Вход 16 -, Вход 17 -, Вход 18 +", lamps[1]);
+            }
+        }
+
+        [Fact]
         public void Monitor05WithFlexLogicShowsSignalRegistersWithDeviceNamesAndSendsCommandGroups()
         {
             Monitor("Монитор сигналов логики", (f, device) =>
