@@ -28,7 +28,7 @@ namespace ModbusCoreNS
         public EOperStatus LastOperStatus;
         public Byte LastErrCode;
 
-        public Byte LactCmd;
+        public Byte LastCmd;
         public UInt16 LastAddr;
         public UInt16 LastFrameLen;
 
@@ -38,7 +38,7 @@ namespace ModbusCoreNS
             // Registering a new operation resets the status to DEFAULT. Nothing in this file later
             // sets TIMEOUT, CRC or ERR_CODE.
             LastOperStatus = EOperStatus.OpSt_DEFAULT;
-            LactCmd=Cmd;
+            LastCmd=Cmd;
             LastAddr=Addr;
             LastFrameLen=FrameLen;
         }
@@ -161,13 +161,13 @@ namespace ModbusCoreNS
         {
             // Each register becomes two bytes, high byte first. For example, {0x1234} becomes
             // {0x12, 0x34}. An empty array gives an empty result.
-            byte[] returnuint = new byte[buffer.Length*2];
+            byte[] returnbuffer = new byte[buffer.Length*2];
             for (int i = 0; i < buffer.Length; i++)
             {
-                returnuint[i*2] = (byte)(buffer[i] / 256);
-                returnuint[i*2 + 1] = (byte)(buffer[i]);
+                returnbuffer[i*2] = (byte)(buffer[i] / 256);
+                returnbuffer[i*2 + 1] = (byte)(buffer[i]);
             }
-            return returnuint;
+            return returnbuffer;
         }
             
         /// <summary>
@@ -240,16 +240,16 @@ namespace ModbusCoreNS
         private bool cyclicRedundansyCheck(byte[] _response)
         {
             int calculatedcrc;
-            int coincomingcrc;
+            int incomingcrc;
 
             // The last two bytes are the received CRC, and only the bytes before them go into the
             // calculation.
             calculatedcrc = crcInstance.crc16(_response, _response.Length - 2);
             // The received CRC is read as if the high byte comes first. This matches how every
             // frame here writes its CRC: GetHighByte first, then GetlowByte.
-            coincomingcrc = ((_response[_response.Length - 1]) + ((_response[_response.Length - 2]) * 256));
+            incomingcrc = ((_response[_response.Length - 1]) + ((_response[_response.Length - 2]) * 256));
 
-            if (calculatedcrc == coincomingcrc)
+            if (calculatedcrc == incomingcrc)
                 return true;
             else
                 return false;
@@ -340,7 +340,7 @@ namespace ModbusCoreNS
             // example, {0,1,0,2} gives 65538.
             byte[] tempbuffer1 = new byte[2] { Buffer[0], Buffer[1] };
             byte[] tempbuffer2 = new byte[2] { Buffer[2], Buffer[3] };
-            return ((UInt16)(BufferToUInt16(tempbuffer1))) * 65536u + (UInt16)BufferToUInt16(tempbuffer2);
+            return BufferToUInt16(tempbuffer1) * 65536u + BufferToUInt16(tempbuffer2);
         }
                
         /// <summary>
@@ -362,7 +362,7 @@ namespace ModbusCoreNS
         /// <returns>возвращает х32 собранных х16</returns>
         public static UInt32 UInt16ToUInt32(UInt16 HSh, UInt16 LSh)
         {
-            UInt32 returnValue = (UInt32)HSh;
+            UInt32 returnValue = HSh;
             returnValue = returnValue << 16;
             returnValue = returnValue | LSh;
             return returnValue;
@@ -719,11 +719,11 @@ namespace ModbusCoreNS
             frame[frame.Length - 1] = GetlowByte(crc);
 
             // A reply has 5 bytes of overhead: address, function, count and CRC (2). Passing 0
-            // requests the maximum of 128 data bytes, which gives a 133-byte reply.
+            // requests the maximum of MAX_DATA_FRAGMENT_LEN data bytes.
             if (BytesNum_Or0 > 0)
                 length = (UInt16)(BytesNum_Or0 + 5);
             else
-                length = 133;
+                length = ComConst.MAX_DATA_FRAGMENT_LEN + 5;
             //!< определили длину ожидаемого ответа.... если указан 0, ожидается максимальная длина(133)
             // The buffer has the length of the reply, because the CRC check reads its last two bytes.
             byte[] response = new byte[length];
@@ -733,13 +733,13 @@ namespace ModbusCoreNS
                 if (MakeQuery_IsCrcOk(frame, ref response, length))
                     if (response[1] == CmdReadDataFragment)
                     {
-                        int SatyaPhase = response[2];
+                        int DataLength = response[2];
                         // A count in the reply larger than the data it can hold is rejected, so
                         // the copy below stays within the received bytes.
-                        if (SatyaPhase > length - 5)
+                        if (DataLength > length - 5)
                             return null;
-                        byte[] buffer = new byte[SatyaPhase];
-                        for (int _i = 0; _i < SatyaPhase; _i++)
+                        byte[] buffer = new byte[DataLength];
+                        for (int _i = 0; _i < DataLength; _i++)
                             buffer[_i] = response[3 + _i];
                         return buffer;
                     }
@@ -893,15 +893,13 @@ namespace ModbusCoreNS
                 frame[3] = GetlowByte(CoilIndex);
                 if (CoilState)
                     {
-                        // 0xFF00 means ON and 0x0000 means OFF. Both values match SetCoilOn and
-                        // SetCoilOff.
-                        frame[4] = 0xFF;
-                        frame[5] = 0x00;
+                        frame[4] = GetHighByte(SetCoilOn);
+                        frame[5] = GetlowByte(SetCoilOn);
                     }
                 else
                     {
-                        frame[4] = 0x00;
-                        frame[5] = 0x00;
+                        frame[4] = GetHighByte(SetCoilOff);
+                        frame[5] = GetlowByte(SetCoilOff);
                     }
                 int crc = crcInstance.crc16(frame, frame.Length - 2);
                 frame[frame.Length - 2] = GetHighByte(crc);
@@ -977,13 +975,13 @@ namespace ModbusCoreNS
                 frame[3] = GetlowByte(CoilAddr);
                 if (CoilState)
                 {
-                    frame[4] = 0xFF;
-                    frame[5] = 0x00;
+                    frame[4] = GetHighByte(SetCoilOn);
+                    frame[5] = GetlowByte(SetCoilOn);
                 }
                 else
                 {
-                    frame[4] = 0x00;
-                    frame[5] = 0x00;
+                    frame[4] = GetHighByte(SetCoilOff);
+                    frame[5] = GetlowByte(SetCoilOff);
                 }
                 int crc = crcInstance.crc16(frame, frame.Length - 2);
                 frame[frame.Length - 2] = GetHighByte(crc);
