@@ -14,7 +14,7 @@ namespace MySerialPort
         {
             private double readTimeLimit;
 
-            public MySerialStream(System.String portName, System.Int32 baudRate, Parity parity, System.Int32 dataBits, StopBits stopBits, System.Int32 readTimeout, System.Int32 writeTimeout, Handshake handshake, System.Boolean dtrEnable, System.Boolean rtsEnable, System.Boolean discardNull, System.Byte parityReplace)
+            public MySerialStream(string portName, int baudRate, Parity parity, int dataBits, StopBits stopBits, int readTimeout, int writeTimeout, Handshake handshake, bool dtrEnable, bool rtsEnable, bool discardNull, byte parityReplace)
                 : base(portName, baudRate, parity, dataBits, stopBits, readTimeout, writeTimeout, handshake, dtrEnable, rtsEnable, discardNull, parityReplace)
             {
             }
