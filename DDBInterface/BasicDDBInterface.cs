@@ -177,7 +177,7 @@ namespace DDBInterface
                // As in ReadInfo, the row is handed to the handler first, so it writes at this row's
                // address.
                Handler.ItemPropertiesData = cRow;
-               Handler.SendItemValue((object)Value);
+               Handler.SendItemValue(Value);
                return;
             }
          }
@@ -297,11 +297,10 @@ namespace DDBInterface
       {
          // Reads 10 registers (20 bytes) from address 0 and compares them as code page 1251 text;
          // the string must match the full 20 characters exactly, including any padding.
-         byte[] res = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, 0x00, 10, 0x03);
+         byte[] res = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, 0x00, 10, ModbusCore.ModbusFuncCode.ReadHoldingRegisters);
          if (res != null)
          {
             string str = System.Text.Encoding.GetEncoding(1251).GetString(res);
-            byte[] buf = System.Text.Encoding.GetEncoding(1251).GetBytes(wareVer);
             return (wareVer == str);
          }
          // The port is closed before reporting failure so the caller does not hold an unusable
@@ -312,7 +311,7 @@ namespace DDBInterface
 
       public string ReadWareVersion()
       {
-         byte[] res = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, 0x00, 10, 0x03);
+         byte[] res = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, 0x00, 10, ModbusCore.ModbusFuncCode.ReadHoldingRegisters);
          if (res != null)
          {
             string str = System.Text.Encoding.GetEncoding(1251).GetString(res);
@@ -620,7 +619,7 @@ namespace DDBInterface
 
       private UInt16 PickUpUInt16(string Addr)
       {
-         byte[] res = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, (UInt16)DataConversionUtils.ParseInt32_Allow0x(Addr), 1, 0x03);
+         byte[] res = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, (UInt16)DataConversionUtils.ParseInt32_Allow0x(Addr), 1, ModbusCore.ModbusFuncCode.ReadHoldingRegisters);
 
          if (res == null)
             throw new DeviceCommunicationException("ошибка чтения значения из регистра, адрес: " + Addr);
@@ -630,7 +629,7 @@ namespace DDBInterface
 
       private float PickUpHi_Lo(string Addr)
       {
-         byte[] res = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, (UInt16)DataConversionUtils.ParseInt32_Allow0x(Addr), 1, 0x03);
+         byte[] res = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, (UInt16)DataConversionUtils.ParseInt32_Allow0x(Addr), 1, ModbusCore.ModbusFuncCode.ReadHoldingRegisters);
 
          if (res == null)
             throw new DeviceCommunicationException("ошибка чтения значения из регистра, адрес: " + Addr);
@@ -641,7 +640,7 @@ namespace DDBInterface
 
       private float PickUpHi_0Lo(string Addr)
       {
-         byte[] res = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, (UInt16)DataConversionUtils.ParseInt32_Allow0x(Addr), 1, 0x03);
+         byte[] res = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, (UInt16)DataConversionUtils.ParseInt32_Allow0x(Addr), 1, ModbusCore.ModbusFuncCode.ReadHoldingRegisters);
 
          if (res == null)
             throw new DeviceCommunicationException("ошибка чтения значения из регистра, адрес: " + Addr);
@@ -667,7 +666,7 @@ namespace DDBInterface
          string str1 = ValRng.Substring(0, sep_index);
          string str2 = ValRng.Substring(sep_index + 1);
 
-         byte[] buff = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, (UInt16)DataConversionUtils.ParseInt32_Allow0x(Addr), 1, 0x03);
+         byte[] buff = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, (UInt16)DataConversionUtils.ParseInt32_Allow0x(Addr), 1, ModbusCore.ModbusFuncCode.ReadHoldingRegisters);
 
          if (buff == null)
             throw new DeviceCommunicationException("ошибка чтения значения из регистра, адрес: " + Addr);
@@ -688,7 +687,7 @@ namespace DDBInterface
 
       private UInt32 PickUpUInt32(string Addr)
       {
-         byte[] res = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, (UInt16)DataConversionUtils.ParseInt32_Allow0x(Addr), 2, 0x03);
+         byte[] res = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, (UInt16)DataConversionUtils.ParseInt32_Allow0x(Addr), 2, ModbusCore.ModbusFuncCode.ReadHoldingRegisters);
 
          if (res == null)
             throw new DeviceCommunicationException("ошибка чтения значения из регистра, адрес: " + Addr);
@@ -705,7 +704,7 @@ namespace DDBInterface
          byte[] res;
          if (RFnc == "3")
          {
-            res = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, (UInt16)DataConversionUtils.ParseInt32_Allow0x(Addr), 2, 0x03);
+            res = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, (UInt16)DataConversionUtils.ParseInt32_Allow0x(Addr), 2, ModbusCore.ModbusFuncCode.ReadHoldingRegisters);
 
             if (res == null)
                throw new DeviceCommunicationException("ошибка чтения значения из регистра, адрес: " + Addr);
@@ -738,7 +737,7 @@ namespace DDBInterface
                             string Fpar1, 
                             string Frmt_DevRng)
       {
-         // This read passes 04 as the last argument, unlike the 0x03 used by the other reads.
+         // This read passes 04 as the last argument, unlike the holding-register code of the other reads.
          byte[] buf = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, (UInt16)DataConversionUtils.ParseInt32_Allow0x(Addr), 1, 04);
 
          if (buf == null)
@@ -762,7 +761,7 @@ namespace DDBInterface
                throw new DeviceCommunicationException("ошибка базы данных устройства, Fpar1: " + Fpar1);
             }
 
-            index = (int)reg_Value - F1;
+            index = reg_Value - F1;
 
          }
          else
@@ -963,7 +962,7 @@ namespace DDBInterface
          string str2 = ValRng.Substring(sep_index + 1);
 
          UInt16 addr = (UInt16)DataConversionUtils.ParseInt32_Allow0x(Addr);
-         byte[] buff = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, addr, 1, 0x03);
+         byte[] buff = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, addr, 1, ModbusCore.ModbusFuncCode.ReadHoldingRegisters);
 
          if (buff == null)
             throw new DeviceCommunicationException("ошибка чтения значения из регистра, адрес: " + Addr);

@@ -126,7 +126,7 @@ namespace DDBInterface
       UInt16 InternalSigNum;
       // A null reply closes the port before throwing, so a failed read does not leave the port
       // open.
-      byte[] r_Data = MbusCore.ReadHoldingRegisters(DevAddr, LogSigDevI.IntSigNumAddr, 1, 3);
+      byte[] r_Data = MbusCore.ReadHoldingRegisters(DevAddr, LogSigDevI.IntSigNumAddr, 1, ModbusCore.ModbusFuncCode.ReadHoldingRegisters);
       if(r_Data == null)
       {
         MbusCore.PortClose();
