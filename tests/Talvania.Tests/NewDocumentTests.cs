@@ -61,7 +61,7 @@ namespace Talvania.Tests
         public void EachOfThreeSetGroupsHasItsOwnPagesAtItsOwnAddresses()
         {
             string model = Path.GetTempFileName();
-            File.WriteAllText(model, File.ReadAllText(Path.Combine(TestMachine.Repo, "002_Talvania", "Lib", "DataModels", "RZ-100_v1.20.xml"))
+            File.WriteAllText(model, File.ReadAllText(Path.Combine(TestMachine.Repo, "Talvania", "Lib", "DataModels", "RZ-100_v1.20.xml"))
                 .Replace("wFlexLogic=\"+\" SetGrNum=\"2\"", "wFlexLogic=\"-\" SetGrNum=\"3\""));
             try
             {
