@@ -89,8 +89,8 @@ namespace Talvania
 				throw new Exception(CompileCore.ErrInProgMes);
 				
 			// Декомпилирование массива модулей
-			CBPos=(int)Header.PrLen;
-			ProgModule[] Res = new ProgModule[(int)Header.ModNum];
+			CBPos=Header.PrLen;
+			ProgModule[] Res = new ProgModule[Header.ModNum];
 
 			try
 			{
@@ -145,7 +145,7 @@ namespace Talvania
 
 				// Чтение имён
 
-				if (BPos + 1024 > Header.PrLen)
+				if (BPos + PUBLIC_SIGNALS_NUM * SIG_NAME_LEN > Header.PrLen)
 					throw new Exception(CompileCore.ErrInProgMes);
 
 				Encoding Enc = Encoding.GetEncoding(1251);
@@ -174,10 +174,10 @@ namespace Talvania
 				if (BPos < Header.PrLen)
 				{
 					// Чтение необязательных расширенных сигналов
-					int RecLen = 20 - 2;
+					int RecLen = 2 + SIG_NAME_LEN;
 					// Each extended record is a 2-byte id followed by a 16-byte name, 18 bytes in
 					// all. A leftover that is not a multiple of 18 rejects the image.
-					int Remainder = (int)(Header.PrLen - BPos);
+					int Remainder = Header.PrLen - BPos;
 					int AdditionalSignalsNum = Remainder / RecLen;
 
 					if (Remainder % RecLen != 0)

@@ -166,7 +166,7 @@ namespace Talvania
 		{
 			set
 			{
-				m_BaudRate = value; ;
+				m_BaudRate = value;
 			}
 		}
 		public byte SlaveAddr
@@ -433,7 +433,7 @@ namespace Talvania
 							// The offset grows by one step per group, and group 1 keeps the
 							// addresses in the file. For example, a step of 0x100 and a file
 							// address of 0x20 give 0x20, 0x120 and 0x220 for groups 1 to 3.
-							ParseIntoDataTable(ref RFChildNode, AddrToAdd + (int)m_AddrIncrementPerSetGr * i,
+							ParseIntoDataTable(ref RFChildNode, AddrToAdd + m_AddrIncrementPerSetGr * i,
 								NewStrToAddToTableName);
 							if (RFChildNode != null)
 								RFChildNode = RFChildNode.NextSibling;
@@ -601,7 +601,7 @@ namespace Talvania
 					DataRow["WFnc"] = XMLNode.ChildNodes[i].Attributes["WFnc"].Value;
 					// Value starts as the default, so a page shows the file's defaults until it is
 					// read from the device.
-					DataRow["Value"] = (string)XMLNode.ChildNodes[i].Attributes["DefVal"].Value;
+					DataRow["Value"] = XMLNode.ChildNodes[i].Attributes["DefVal"].Value;
 
 					DataRow["legenda"] = XMLNode.ChildNodes[i].Attributes["legenda"].Value;
 
@@ -665,39 +665,39 @@ namespace Talvania
 					// table of signal names
 					if (node.Name == cs_SignalTable_NodeName)
 					{
-						string[] temp = new string[node.ChildNodes.Count];
+						string[] Names = new string[node.ChildNodes.Count];
 						for (int j = 0; j < node.ChildNodes.Count; j++)
-							temp[j] = node.ChildNodes[j].Attributes["Name"].Value;
-						m_LogSigDB.m_SigAr = temp;
+							Names[j] = node.ChildNodes[j].Attributes["Name"].Value;
+						m_LogSigDB.m_SigAr = Names;
 					}
 					// table of signal groups
 					if (node.Name == cs_SigGrTable_NodeName)
 					{
-						string[] temp = new string[node.ChildNodes.Count];
-						int[] temp2 = new int[node.ChildNodes.Count];
+						string[] Names = new string[node.ChildNodes.Count];
+						int[] Sizes = new int[node.ChildNodes.Count];
 						for (int j = 0; j < node.ChildNodes.Count; j++)
 						{
-							temp[j] = node.ChildNodes[j].Attributes["Name"].Value;
-							temp2[j] = int.Parse(node.ChildNodes[j].Attributes["SigNum"].Value);
+							Names[j] = node.ChildNodes[j].Attributes["Name"].Value;
+							Sizes[j] = int.Parse(node.ChildNodes[j].Attributes["SigNum"].Value);
 						}
 
-						m_LogSigDB.m_GrAr = temp;
-						m_LogSigDB.m_SigGrSizeAr = temp2;
+						m_LogSigDB.m_GrAr = Names;
+						m_LogSigDB.m_SigGrSizeAr = Sizes;
 
 						// Each group's start index is the sum of the sizes of the groups before
 						// it. For sizes 4, 3 and 5, the starts are 0, 4 and 7, and the total is
 						// 12.
-						int tempp = 0;
+						int GrStart = 0;
 						m_LogSigDB.m_SigGrStartAr = new int[node.ChildNodes.Count];
 						for (int k = 0; k < m_LogSigDB.m_SigGrSizeAr.Length; k++)
 						{
-							m_LogSigDB.m_SigGrStartAr[k] = tempp;
-							tempp += m_LogSigDB.m_SigGrSizeAr[k];
+							m_LogSigDB.m_SigGrStartAr[k] = GrStart;
+							GrStart += m_LogSigDB.m_SigGrSizeAr[k];
 						}
 						// This check needs SigTable to come before SigGrTable in the file, because
 						// m_SigAr must already be set. Each child's error is shown and the loop
 						// goes on, so a failed node leaves the earlier fields as they were.
-						if (tempp > m_LogSigDB.m_SigAr.Length)
+						if (GrStart > m_LogSigDB.m_SigAr.Length)
 							throw new Exception("Inconsistency in LogSigDB");
 					}
 				}
@@ -730,23 +730,23 @@ namespace Talvania
 			DataColumn Datalegenda = new DataColumn("legenda", Type.GetType("System.String"));
 			DataColumn DataStatus = new DataColumn("Status", Type.GetType("System.String"));
 
-			DataPageTable.Columns.Add((DataColumn)DataName);
-			DataPageTable.Columns.Add((DataColumn)DataType);
-			DataPageTable.Columns.Add((DataColumn)DataUnit);
-			DataPageTable.Columns.Add((DataColumn)DataStpOfChg);
-			DataPageTable.Columns.Add((DataColumn)DataValRng);
-			DataPageTable.Columns.Add((DataColumn)DataDefVal);
-			DataPageTable.Columns.Add((DataColumn)DataROnly);
-			DataPageTable.Columns.Add((DataColumn)DataAddr);
-			DataPageTable.Columns.Add((DataColumn)DataFrmt);
-			DataPageTable.Columns.Add((DataColumn)DataFpar1);
-			DataPageTable.Columns.Add((DataColumn)DataFpar2);
-			DataPageTable.Columns.Add((DataColumn)DataFpar3);
-			DataPageTable.Columns.Add((DataColumn)DataRFnc);
-			DataPageTable.Columns.Add((DataColumn)DataWFnc);
-			DataPageTable.Columns.Add((DataColumn)DataValue);
-			DataPageTable.Columns.Add((DataColumn)Datalegenda);
-			DataPageTable.Columns.Add((DataColumn)DataStatus);
+			DataPageTable.Columns.Add(DataName);
+			DataPageTable.Columns.Add(DataType);
+			DataPageTable.Columns.Add(DataUnit);
+			DataPageTable.Columns.Add(DataStpOfChg);
+			DataPageTable.Columns.Add(DataValRng);
+			DataPageTable.Columns.Add(DataDefVal);
+			DataPageTable.Columns.Add(DataROnly);
+			DataPageTable.Columns.Add(DataAddr);
+			DataPageTable.Columns.Add(DataFrmt);
+			DataPageTable.Columns.Add(DataFpar1);
+			DataPageTable.Columns.Add(DataFpar2);
+			DataPageTable.Columns.Add(DataFpar3);
+			DataPageTable.Columns.Add(DataRFnc);
+			DataPageTable.Columns.Add(DataWFnc);
+			DataPageTable.Columns.Add(DataValue);
+			DataPageTable.Columns.Add(Datalegenda);
+			DataPageTable.Columns.Add(DataStatus);
 
 			//define primary key
 			DataColumn[] PrimaryKeyColumns = new DataColumn[1];  
@@ -775,9 +775,7 @@ namespace Talvania
 			{
 				for (int i = 0; i < DataPageTable.Rows.Count; i++)
 				{
-					string foo = m_DDBInterface.ReadInfo((string)DataPageTable.Rows[i]["Name"]);
-
-					DataPageTable.Rows[i]["Value"] = foo;
+					DataPageTable.Rows[i]["Value"] = m_DDBInterface.ReadInfo((string)DataPageTable.Rows[i]["Name"]);
 					DataPageTable.Rows[i]["Status"] = "None";			
 				}
 			}
@@ -821,8 +819,7 @@ namespace Talvania
 			{
 				for (int i = 0; i < DataPageTable.Rows.Count; i++)
 				{
-					string foo = m_DDBInterface.ReadInfo((string)DataPageTable.Rows[i]["Name"]);
-					DataPageTable.Rows[i]["Value"] = foo;
+					DataPageTable.Rows[i]["Value"] = m_DDBInterface.ReadInfo((string)DataPageTable.Rows[i]["Name"]);
 					DataPageTable.Rows[i]["Status"] = "None";			
 				}
 			}
@@ -1137,10 +1134,8 @@ namespace Talvania
 
 						if ((string)FileDataTable.Rows[j]["Type"] == "LogicSig")
 						{
-							int foo = int.Parse((string)FileDataTable.Rows[j]["Value"]);
-							DataR["Значение из файла"] = m_LogSigDB.GetSigName(foo);
-							foo = int.Parse((string)DeviceDataTable.Rows[j]["Value"]);
-							DataR["Значение из устройства"] = m_LogSigDB.GetSigName(foo);
+							DataR["Значение из файла"] = m_LogSigDB.GetSigName(int.Parse((string)FileDataTable.Rows[j]["Value"]));
+							DataR["Значение из устройства"] = m_LogSigDB.GetSigName(int.Parse((string)DeviceDataTable.Rows[j]["Value"]));
 						}
 						else
 						{

@@ -47,7 +47,7 @@ namespace Talvania
             // it. A zero step throws here.
             decimal DiffValue = m_NumericUpDown.Value - m_NumericUpDown.Minimum;
             int DividendsNumber = ((int)(DiffValue / m_NumericUpDown.Increment));
-            if ((decimal)DividendsNumber * m_NumericUpDown.Increment == DiffValue)
+            if (DividendsNumber * m_NumericUpDown.Increment == DiffValue)
             {
                 m_NewValue = m_NumericUpDown.Value.ToString(ValFormattingString, provider);
                 if (m_NewValue != m_CurrentValue)

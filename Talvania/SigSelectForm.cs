@@ -24,8 +24,8 @@ namespace Talvania
             m_SigDB = SigDB;
             // ValStr must parse as an int or this throws. The OK handler maps the index back to an
             // id with GetSigUserId.
-            m_SignalListBox.TopIndex = (int)SigDB.GetSigArIndex(int.Parse(ValStr));
-            m_SignalListBox.SelectedIndex = (int)SigDB.GetSigArIndex(int.Parse(ValStr));
+            m_SignalListBox.TopIndex = SigDB.GetSigArIndex(int.Parse(ValStr));
+            m_SignalListBox.SelectedIndex = SigDB.GetSigArIndex(int.Parse(ValStr));
         }
 
         private void m_SigGroupListBox_SelectedIndexChanged(object sender, EventArgs e)

@@ -10,7 +10,6 @@ using Microsoft.Win32;
 
 using ModbusCoreNS;
 
-using Talvania;
 
 namespace Talvania
 {
@@ -343,14 +342,14 @@ namespace Talvania
 
 		private void PortProperties_buttorOk_Click(object sender, EventArgs e)
 		{
-			Control go = (Control)sender;
-			PortPropertiesForm pct = (PortPropertiesForm)go.Parent;
-			m_PortName = pct.m_comboBoxPortName.Text;
+			Control okButton = (Control)sender;
+			PortPropertiesForm portProperties = (PortPropertiesForm)okButton.Parent;
+			m_PortName = portProperties.m_comboBoxPortName.Text;
 			// int.Parse throws on non-numeric baud text.
-			m_BaudRate = int.Parse(pct.m_comboBoxBaudRate.Text);
+			m_BaudRate = int.Parse(portProperties.m_comboBoxBaudRate.Text);
 			// The slave address goes through its decimal string, so values above 255 throw
 			// OverflowException.
-			m_SlaveAddr = byte.Parse(pct.m_numericUpDownSlaveAddr.Value.ToString());
+			m_SlaveAddr = byte.Parse(portProperties.m_numericUpDownSlaveAddr.Value.ToString());
 
 			// With no document loaded, the new settings are kept only in the fields.
 			// SelectDataModel applies them when a model is chosen.
@@ -363,7 +362,7 @@ namespace Talvania
 				m_Document.AcceptCommunucationOptions();
 			}
 
-			pct.Close();
+			portProperties.Close();
 
 			if (m_mainFrameClientArea.m_TabbedWorkArea.CurrentDataPage != null)
 			{

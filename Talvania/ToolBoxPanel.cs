@@ -37,7 +37,7 @@ using System.Drawing;
 
         public delegate void TreeViewNodeDoubleClickEventHandler(object sender, UserInterfaceEventArgs arg);
         //--------------------------------------
-        //Part II - the ToolBox Panel constructor.
+        //the ToolBox Panel constructor.
         //--------------------------------------
         public ToolBoxPanel()
         {
@@ -73,11 +73,11 @@ using System.Drawing;
                 //-------------------core interface deployment code--------------
                 //add the root node to the windows form's tree view as deviceModel renamed
 
-                string Str1 = m_DDBModel.FirstChild.Attributes["nodeID"].Value;
+                string NodeId = m_DDBModel.FirstChild.Attributes["nodeID"].Value;
                 // The full nodeID stays in Name for lookup; only the shown text loses the suffix.
-                string Str2 = RemoveSetGrIndicator(Str1);
-                TreeNode nodeDeviceModel = new TreeNode(Str2);
-                nodeDeviceModel.Name = Str1;
+                string NodeText = RemoveSetGrIndicator(NodeId);
+                TreeNode nodeDeviceModel = new TreeNode(NodeText);
+                nodeDeviceModel.Name = NodeId;
                 //make a copy of the document to bind to the tree node.
                 XmlDocument innerDocument = new XmlDocument();
                 //the OuterXml property returns the root node and all of its children.
@@ -90,7 +90,7 @@ using System.Drawing;
                 // child.
                 m_ToolBoxTreeView.Nodes.Add(nodeDeviceModel);
                 //add into the list for menu functionality binding
-                m_DataBaseNodeMenuNameLinker.Add(Str1, m_DDBModel.FirstChild);
+                m_DataBaseNodeMenuNameLinker.Add(NodeId, m_DDBModel.FirstChild);
             }
         }
 
@@ -107,10 +107,10 @@ using System.Drawing;
                 if (innerXmlDoc.FirstChild.ChildNodes[i].Attributes["nodeType"].Value == "root" | 
                     innerXmlDoc.FirstChild.ChildNodes[i].Attributes["nodeType"].Value == "page")
                 {
-                    string Str1 = innerXmlDoc.FirstChild.ChildNodes[i].Attributes["nodeID"].Value;
-                    string Str2 = RemoveSetGrIndicator(Str1);
-                    TreeNode node = new TreeNode(Str2);
-                    node.Name = Str1;
+                    string NodeId = innerXmlDoc.FirstChild.ChildNodes[i].Attributes["nodeID"].Value;
+                    string NodeText = RemoveSetGrIndicator(NodeId);
+                    TreeNode node = new TreeNode(NodeText);
+                    node.Name = NodeId;
                     //make a copy of the document to bind to the tree node.
                     XmlDocument document = new XmlDocument();
                     document.LoadXml(innerXmlDoc.FirstChild.ChildNodes[i].OuterXml);

@@ -73,24 +73,24 @@ namespace Talvania
 
         private void SigFromFileButton_Click(object sender, EventArgs e)
 		{
-			OpenFileDialog Zadanie = new OpenFileDialog();
-			Zadanie.Filter = "Evronex custom logic files(*.pcl)|*.pcl|All files|*.*";
-			DialogResult userRes = Zadanie.ShowDialog();
+			OpenFileDialog openFileDlg = new OpenFileDialog();
+			openFileDlg.Filter = "Evronex custom logic files(*.pcl)|*.pcl|All files|*.*";
+			DialogResult userRes = openFileDlg.ShowDialog();
 			if (userRes == DialogResult.OK)
 			{
-				byte[] classEncBinAr = null;
+				byte[] progBinAr = null;
 
 				try
 				{
 					// Чтение из файла
-					byte[] clssEncAr = File.ReadAllBytes(Zadanie.FileName);
-					classEncBinAr = GetProgBinArrayFromFile(clssEncAr);
+					byte[] fileAr = File.ReadAllBytes(openFileDlg.FileName);
+					progBinAr = GetProgBinArrayFromFile(fileAr);
 				}
 				catch (Exception ex)
 				{
 					MessageBox.Show("Ошибка при открытии файла. " + ex.Message);
 				}
-				if (classEncBinAr != null)
+				if (progBinAr != null)
 				{
 					ProgModule[] modules = null;
 					CompileCore compileCore = null;
@@ -98,7 +98,7 @@ namespace Talvania
 					try
 					{
 						compileCore = new CompileCore();
-						modules = compileCore.DeCompile(classEncBinAr);
+						modules = compileCore.DeCompile(progBinAr);
 					}
 					catch (Exception ex)
 					{
