@@ -155,7 +155,7 @@ namespace PluginEventHandler01
             byte[] data;
             // читаем данные из устройства
             data = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, m_KCTAddr,
-                                                        1, 3);
+                                                        1, ModbusCore.ModbusFuncCode.ReadHoldingRegisters);
             if (data == null)
             {
                 m_ModbusCore.PortClose();
@@ -164,19 +164,19 @@ namespace PluginEventHandler01
             // получаем данные
             UInt16 stage = ModbusCore.BufferToUInt16(data);
             // вычисляем калибровочный коэффициент
-            m_CaliberFactor = (float)stage / (float)m_Weight;
+            m_CaliberFactor = (float)stage / m_Weight;
         }
 
         // вычисляен IK3
         private string GetIKZ(byte[] Data)
         {
-            byte[] Temp = new byte[4];
-            Temp[0] = Data[11];
-            Temp[1] = Data[12];
-            Temp[2] = Data[13];
-            Temp[3] = Data[14];
-            UInt32 temp = ModbusCore.BufferToUInt32(Temp);
-            float IK3 = (float)temp;
+            byte[] RawBytes = new byte[4];
+            RawBytes[0] = Data[11];
+            RawBytes[1] = Data[12];
+            RawBytes[2] = Data[13];
+            RawBytes[3] = Data[14];
+            UInt32 RawValue = ModbusCore.BufferToUInt32(RawBytes);
+            float IK3 = RawValue;
             IK3 = IK3 * m_CaliberFactor;
             NumberFormatInfo Format = new NumberFormatInfo();
             // A fresh NumberFormatInfo forces "." as the decimal point whatever the current
@@ -319,7 +319,7 @@ namespace PluginEventHandler01
             
             // определяем указатель на событие
             byte[] data = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, m_LastEventRegAddr,
-                                                            1, 3);
+                                                            1, ModbusCore.ModbusFuncCode.ReadHoldingRegisters);
             if (data == null)
             {
                 m_ModbusCore.PortClose();
@@ -327,14 +327,14 @@ namespace PluginEventHandler01
                                                         m_LastEventRegAddr.ToString());
             }
 
-            UInt16 TempInt = ModbusCore.BufferToUInt16(data);
+            UInt16 LastEventIndex = ModbusCore.BufferToUInt16(data);
             
             int i;
             // Walks back from the device's last-event pointer down to slot 0, so the newest record
-            // is read first. The second loop then reads TempInt+1 up to m_EventCount-1, which
+            // is read first. The second loop then reads LastEventIndex+1 up to m_EventCount-1, which
             // wraps through the ring from oldest to newest. Example: pointer 3 with EventCount 10
             // gives the slot order 3,2,1,0,4,5,...,9.
-            for (i = TempInt; i >= 0; i-- )
+            for (i = LastEventIndex; i >= 0; i-- )
             {
                 // увеличиваем значение Progress Bar'а на 1
                 m_ProgressValue = m_ProgressValue + 1;
@@ -357,19 +357,19 @@ namespace PluginEventHandler01
                 }
                 // проверка на пустую запись
                 DataRow Event = m_EventDataSet.EventDataTable.NewRow();
-                string TempStr = GetDateAndTime(Data);
+                string EventTime = GetDateAndTime(Data);
                 // A row is skipped when the date bytes give no valid DateTime or the cause byte
                 // has no entry in the key table. Both checks compare against the exact marker
                 // strings that GetDateAndTime and GetEventActivator return, so those literals must
                 // stay in step.
-                if (TempStr == "????????" | GetEventActivator(Data) == "XXXX")
+                if (EventTime == "????????" | GetEventActivator(Data) == "XXXX")
                 {
                     // если запись пустая, то продолжаем заполнять таблицу
                     m_backGroundWorker.ReportProgress(m_ProgressValue);
                     continue;
                 }
                 // прибавляем к записи новые данные
-                Event["дата и время"] = TempStr;
+                Event["дата и время"] = EventTime;
                 Event["причина"] = GetEventActivator(Data);
                 Event["ток к.з."] = GetIKZ(Data);
                 m_EventDataSet.EventDataTable.Rows.Add(Event);
@@ -377,8 +377,8 @@ namespace PluginEventHandler01
                 m_backGroundWorker.ReportProgress(m_ProgressValue);
             }
 
-            // читаем из устройства данные начиная с TempInt + 1 
-            for (i = TempInt + 1; i < m_EventCount; i++)
+            // читаем из устройства данные начиная с LastEventIndex + 1 
+            for (i = LastEventIndex + 1; i < m_EventCount; i++)
             {
                 m_ProgressValue = m_ProgressValue + 1;
                 if (m_backGroundWorker.CancellationPending) { e.Cancel = true; return; }
@@ -400,15 +400,15 @@ namespace PluginEventHandler01
                 }
                 // проверка на пустую запись
                 DataRow Event = m_EventDataSet.EventDataTable.NewRow();
-                string TempStr = GetDateAndTime(Data);
-                if (TempStr == "????????" | GetEventActivator(Data) == "XXXX")
+                string EventTime = GetDateAndTime(Data);
+                if (EventTime == "????????" | GetEventActivator(Data) == "XXXX")
                 {
                     // если запись пустая, то продолжаем заполнять таблицу
                     m_backGroundWorker.ReportProgress(m_ProgressValue);
                     continue;
                 }
                 // прибавляем к записи новые данные
-                Event["дата и время"] = TempStr;
+                Event["дата и время"] = EventTime;
                 Event["причина"] = GetEventActivator(Data);
                 Event["ток к.з."] = GetIKZ(Data);
                 m_EventDataSet.EventDataTable.Rows.Add(Event);

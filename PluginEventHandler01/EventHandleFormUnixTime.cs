@@ -121,7 +121,7 @@ namespace PluginEventHandler01
         }
         private void CalcCaliberFactor()
         {
-            Byte[] Buffer = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, m_KCTAddr, 1, 3);
+            Byte[] Buffer = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, m_KCTAddr, 1, ModbusCore.ModbusFuncCode.ReadHoldingRegisters);
             if (Buffer == null)
             {
                 m_ModbusCore.PortClose();
@@ -130,7 +130,7 @@ namespace PluginEventHandler01
             UInt16 CaliberValue = ModbusCore.BufferToUInt16(Buffer);
             // The result is register value / Weight, e.g. 1500 / 1000 = 1.5. Single division by a
             // Weight of 0 gives infinity, not an exception.
-            m_CaliberFactor = (Single)CaliberValue / (Single)m_Weight;
+            m_CaliberFactor = (Single)CaliberValue / m_Weight;
         }
         private String GetIKZ(Byte[] Data)
         {
@@ -143,7 +143,7 @@ namespace PluginEventHandler01
             UInt32 IKZUInt32 = ModbusCore.BufferToUInt32(CopyDataArray);
             // The result is raw × m_CaliberFactor, e.g. 200 × 1.5 = 300, shown as "300.00".
             // CalcCaliberFactor must have run first.
-            Single IKZSinge = (Single)IKZUInt32 * m_CaliberFactor;
+            Single IKZSinge = IKZUInt32 * m_CaliberFactor;
             System.Globalization.NumberFormatInfo DecimalPoint = new System.Globalization.NumberFormatInfo();
             // This forces a dot separator whatever the system culture is.
             DecimalPoint.NumberDecimalSeparator = ".";
@@ -275,7 +275,7 @@ namespace PluginEventHandler01
                 throw new DeviceCommunicationException("невозможно открыть порт");
             Byte[] Buffer;
             CalcCaliberFactor();
-            Buffer = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, m_LastEventRegAddr, 1, 3);
+            Buffer = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, m_LastEventRegAddr, 1, ModbusCore.ModbusFuncCode.ReadHoldingRegisters);
             if (Buffer == null)
             {
                 m_ModbusCore.PortClose();
@@ -287,7 +287,7 @@ namespace PluginEventHandler01
                 // reads the slots after it, up to m_EventCount - 1. E.g. with last = 3 and
                 // EventCount = 8, the order is 3,2,1,0,4,5,6,7. That is 8 reads in all, which
                 // matches the progress bar maximum.
-                for (Int32 CycleVar = (Int32)LastEventDataIndex; CycleVar >= 0; CycleVar--) //целью этого цикла является запись событий с устройства в новом порядке
+                for (Int32 CycleVar = LastEventDataIndex; CycleVar >= 0; CycleVar--) //целью этого цикла является запись событий с устройства в новом порядке
                 {
                     m_ProgressValue++;
                     if (m_backGroundWorker.CancellationPending) { e.Cancel = true; return; }
