@@ -323,7 +323,7 @@ namespace PluginEventHandler_v140
         {
             // Rows.Find returns null for a key not in the table, so the key must already exist.
             DataRow FoundRow = m_KeyEventDataTable.Rows.Find(Key);
-            byte[] RData = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, (ushort)FoundRow["MTFctrAddr"], 1, 3);
+            byte[] RData = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, (ushort)FoundRow["MTFctrAddr"], 1, ModbusCore.ModbusFuncCode.ReadHoldingRegisters);
             if (RData == null)
             {
                 m_ModbusCore.PortClose();
@@ -523,7 +523,7 @@ namespace PluginEventHandler_v140
                 {
                     if (IsKtrReadAr[i] == false)
                     {
-                        byte[] Ktr_Bc = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, this.AnChPropAr[i].KtrAddr, 1, 3);
+                        byte[] Ktr_Bc = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, this.AnChPropAr[i].KtrAddr, 1, ModbusCore.ModbusFuncCode.ReadHoldingRegisters);
                         this.AnChPropAr[i].Ktr = ModbusCore.BufferToUInt16(Ktr_Bc);
 
                         //  Прогон метода по остальным каналам и заполнение всех
@@ -577,10 +577,9 @@ namespace PluginEventHandler_v140
 
         private void ReadEventData(int EvIndex, EvRecCollectionStatistics RecCol)
         {
-            const byte EventDataLength = 72;
+            const byte EventDataLength = EvStruct.DEV_BIN_STREAM_LEN;
             m_ProgressValue++;
             // Each record is addressed as Addr0 plus its index, one register address per record.
-            // The fragment length of 72 bytes matches EvStruct.DEV_BIN_STREAM_LEN.
             byte[] RawData = m_ModbusCore.ReadDataFragment(m_SlaveAddress, (ushort)(RecCol.Addr0 + EvIndex), EventDataLength);
             if (RawData == null)
             {
@@ -611,38 +610,37 @@ namespace PluginEventHandler_v140
                 if (RecCol.fHas_dT) DestTable = m_EventDataSet.EventDataTable;
                 else DestTable = m_EventDataSet.FailDataTable;
                 DataRow DestRow = DestTable.NewRow();
-                DataRow CurrRow = DestRow;
-                CurrRow[cs_EvAt_DateTime] = DateTimeStr;
-                CurrRow[cs_EvAt_Cause] = m_SynchSigDB.GetSigName((int)m_SynchSigDB.GetSigArIndex(StrEvD.CauseSigId)); // Причина
+                DestRow[cs_EvAt_DateTime] = DateTimeStr;
+                DestRow[cs_EvAt_Cause] = m_SynchSigDB.GetSigName(m_SynchSigDB.GetSigArIndex(StrEvD.CauseSigId)); // Причина
                 // The column order Ia, Ib, Ic, 3I0, Ua, Ub, Uc, 3U0 must match the channel order
                 // in both EvStruct and the XML channel list. AnChPropAr must hold at least 8
                 // entries, or indexing throws and the record is dropped silently.
                 int AnInd = 0;
-                CurrRow[cs_EvAt_Ia] = Ut.PrintMeasVect(StrEvD.ModAr[AnInd], StrEvD.PhAr[AnInd], AnChPropAr[AnInd].Mod_K_Imid, AnChPropAr[AnInd].Ktr, AnChPropAr[AnInd].MinValToShow, AnChPropAr[AnInd].Ph_K_Imid); // Iа
+                DestRow[cs_EvAt_Ia] = Ut.PrintMeasVect(StrEvD.ModAr[AnInd], StrEvD.PhAr[AnInd], AnChPropAr[AnInd].Mod_K_Imid, AnChPropAr[AnInd].Ktr, AnChPropAr[AnInd].MinValToShow, AnChPropAr[AnInd].Ph_K_Imid); // Iа
                 AnInd++;
-                CurrRow[cs_EvAt_Ib] = Ut.PrintMeasVect(StrEvD.ModAr[AnInd], StrEvD.PhAr[AnInd], AnChPropAr[AnInd].Mod_K_Imid, AnChPropAr[AnInd].Ktr, AnChPropAr[AnInd].MinValToShow, AnChPropAr[AnInd].Ph_K_Imid); // Iб
+                DestRow[cs_EvAt_Ib] = Ut.PrintMeasVect(StrEvD.ModAr[AnInd], StrEvD.PhAr[AnInd], AnChPropAr[AnInd].Mod_K_Imid, AnChPropAr[AnInd].Ktr, AnChPropAr[AnInd].MinValToShow, AnChPropAr[AnInd].Ph_K_Imid); // Iб
                 AnInd++;
-                CurrRow[cs_EvAt_Ic] = Ut.PrintMeasVect(StrEvD.ModAr[AnInd], StrEvD.PhAr[AnInd], AnChPropAr[AnInd].Mod_K_Imid, AnChPropAr[AnInd].Ktr, AnChPropAr[AnInd].MinValToShow, AnChPropAr[AnInd].Ph_K_Imid); // Iс
+                DestRow[cs_EvAt_Ic] = Ut.PrintMeasVect(StrEvD.ModAr[AnInd], StrEvD.PhAr[AnInd], AnChPropAr[AnInd].Mod_K_Imid, AnChPropAr[AnInd].Ktr, AnChPropAr[AnInd].MinValToShow, AnChPropAr[AnInd].Ph_K_Imid); // Iс
                 AnInd++;
-                CurrRow[cs_EvAt_3I0] = Ut.PrintMeasVect(StrEvD.ModAr[AnInd], StrEvD.PhAr[AnInd], AnChPropAr[AnInd].Mod_K_Imid, AnChPropAr[AnInd].Ktr, AnChPropAr[AnInd].MinValToShow, AnChPropAr[AnInd].Ph_K_Imid); // 3I0
+                DestRow[cs_EvAt_3I0] = Ut.PrintMeasVect(StrEvD.ModAr[AnInd], StrEvD.PhAr[AnInd], AnChPropAr[AnInd].Mod_K_Imid, AnChPropAr[AnInd].Ktr, AnChPropAr[AnInd].MinValToShow, AnChPropAr[AnInd].Ph_K_Imid); // 3I0
                 AnInd++;
-                CurrRow[cs_EvAt_Ua] = Ut.PrintMeasVect(StrEvD.ModAr[AnInd], StrEvD.PhAr[AnInd], AnChPropAr[AnInd].Mod_K_Imid, AnChPropAr[AnInd].Ktr, AnChPropAr[AnInd].MinValToShow, AnChPropAr[AnInd].Ph_K_Imid); // Uаb
+                DestRow[cs_EvAt_Ua] = Ut.PrintMeasVect(StrEvD.ModAr[AnInd], StrEvD.PhAr[AnInd], AnChPropAr[AnInd].Mod_K_Imid, AnChPropAr[AnInd].Ktr, AnChPropAr[AnInd].MinValToShow, AnChPropAr[AnInd].Ph_K_Imid); // Uаb
                 AnInd++;
-                CurrRow[cs_EvAt_Ub] = Ut.PrintMeasVect(StrEvD.ModAr[AnInd], StrEvD.PhAr[AnInd], AnChPropAr[AnInd].Mod_K_Imid, AnChPropAr[AnInd].Ktr, AnChPropAr[AnInd].MinValToShow, AnChPropAr[AnInd].Ph_K_Imid); // Uбc
+                DestRow[cs_EvAt_Ub] = Ut.PrintMeasVect(StrEvD.ModAr[AnInd], StrEvD.PhAr[AnInd], AnChPropAr[AnInd].Mod_K_Imid, AnChPropAr[AnInd].Ktr, AnChPropAr[AnInd].MinValToShow, AnChPropAr[AnInd].Ph_K_Imid); // Uбc
                 AnInd++;
-                CurrRow[cs_EvAt_Uc] = Ut.PrintMeasVect(StrEvD.ModAr[AnInd], StrEvD.PhAr[AnInd], AnChPropAr[AnInd].Mod_K_Imid, AnChPropAr[AnInd].Ktr, AnChPropAr[AnInd].MinValToShow, AnChPropAr[AnInd].Ph_K_Imid); // Uсa
+                DestRow[cs_EvAt_Uc] = Ut.PrintMeasVect(StrEvD.ModAr[AnInd], StrEvD.PhAr[AnInd], AnChPropAr[AnInd].Mod_K_Imid, AnChPropAr[AnInd].Ktr, AnChPropAr[AnInd].MinValToShow, AnChPropAr[AnInd].Ph_K_Imid); // Uсa
                 AnInd++;
-                CurrRow[cs_EvAt_3U0] = Ut.PrintMeasVect(StrEvD.ModAr[AnInd], StrEvD.PhAr[AnInd], AnChPropAr[AnInd].Mod_K_Imid, AnChPropAr[AnInd].Ktr, AnChPropAr[AnInd].MinValToShow, AnChPropAr[AnInd].Ph_K_Imid); // 3U0
+                DestRow[cs_EvAt_3U0] = Ut.PrintMeasVect(StrEvD.ModAr[AnInd], StrEvD.PhAr[AnInd], AnChPropAr[AnInd].Mod_K_Imid, AnChPropAr[AnInd].Ktr, AnChPropAr[AnInd].MinValToShow, AnChPropAr[AnInd].Ph_K_Imid); // 3U0
                 AnInd++;
-                CurrRow[cs_EvAt_DiBF] = BitFieldToString(StrEvD.DiBF, m_DiNum);
-                CurrRow[cs_EvAt_DoBF] = BitFieldToString(StrEvD.DoBF, m_DoNum);
+                DestRow[cs_EvAt_DiBF] = BitFieldToString(StrEvD.DiBF, m_DiNum);
+                DestRow[cs_EvAt_DoBF] = BitFieldToString(StrEvD.DoBF, m_DoNum);
                 // Only the event log has a duration column. Fail records leave it unset.
                 if (RecCol.fHas_dT)
                 { // Если содержится длительность
                     // A duration at or above EvStruct.DURATION_UNDIFINED_VAL is shown as undefined
                     // instead of formatted.
-                    if (StrEvD.DurMs >= 4289712669) CurrRow[cs_EvAt_Dur] = cs_UndefVal;
-                    else CurrRow[cs_EvAt_Dur] = PrintDuration(StrEvD.DurMs);
+                    if (StrEvD.DurMs >= EvStruct.DURATION_UNDIFINED_VAL) DestRow[cs_EvAt_Dur] = cs_UndefVal;
+                    else DestRow[cs_EvAt_Dur] = PrintDuration(StrEvD.DurMs);
                 }
                 // The row is added only after every column is filled, so a failure while
                 // formatting leaves no partial row in the table.
@@ -677,7 +675,7 @@ namespace PluginEventHandler_v140
         // LastRecAddr - адрес регистра индекса последней записи
         private void ReadRecords(EvRecCollectionStatistics RecCol)
         {
-            byte[] RawData = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, RecCol.LastRecAddr, 1, 3);
+            byte[] RawData = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, RecCol.LastRecAddr, 1, ModbusCore.ModbusFuncCode.ReadHoldingRegisters);
             if (RawData == null)
             {
                 m_ModbusCore.PortClose();
