@@ -352,13 +352,13 @@ namespace PluginEventHandler_v_123_124
                 return "????????";
             }
             CultureInfo myCInfo = CultureInfo.InvariantCulture;
-            return dataTimePm.ToString("dd/MM/yy,HH:mm:ss", myCInfo) + ".".ToString() + MSeconds.ToString("000");
+            return dataTimePm.ToString("dd/MM/yy,HH:mm:ss", myCInfo) + "." + MSeconds.ToString("000");
         }
 
         private float GetCaliberFactor(byte Key)
         {
             DataRow foundRow = m_KeyEventDataTable.Rows.Find(Key);
-            byte[] Data = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, (UInt16)foundRow["MTFctrAddr"], 1, 0x03);
+            byte[] Data = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, (UInt16)foundRow["MTFctrAddr"], 1, ModbusCore.ModbusFuncCode.ReadHoldingRegisters);
 
             if (Data == null)
             {
@@ -383,7 +383,7 @@ namespace PluginEventHandler_v_123_124
             uint NumIKZ = ModbusCore.BufferToUInt32(IKZ);
             // The raw 32-bit fault value is multiplied by the per-event factor. For example, 200
             // counts times 1.5 shows "300.00".
-            float RealIKZ = (float)NumIKZ * m_CaliberFactor;
+            float RealIKZ = NumIKZ * m_CaliberFactor;
             NumberFormatInfo numberForm = new NumberFormatInfo();
             // A fixed "." decimal separator keeps saved and displayed values the same whatever the
             // machine's locale.
@@ -401,8 +401,8 @@ namespace PluginEventHandler_v_123_124
             // For example, 0x05 becomes "1010 0000".
             while (Count < 8)
             {
-                byte Maskij = (byte)(BIMask & Masking);
-                if (Maskij == 0)
+                byte MaskedBit = (byte)(BIMask & Masking);
+                if (MaskedBit == 0)
                     BIMaskString += "0";
                 else
                     BIMaskString += "1";
@@ -412,7 +412,7 @@ namespace PluginEventHandler_v_123_124
                 Count++;
             }
 
-            return (String)BIMaskString;
+            return BIMaskString;
         }
 
         private string GetEventActivator(byte[] Data)
@@ -542,7 +542,7 @@ namespace PluginEventHandler_v_123_124
             m_ProcessCanceled = false;
             if (!m_ModbusCore.PortOpen())
                 throw new DeviceCommunicationException("невозможно инициализировать связь");
-            byte[] Data = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, m_LastEventRegAddr, 1, 0x03);
+            byte[] Data = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, m_LastEventRegAddr, 1, ModbusCore.ModbusFuncCode.ReadHoldingRegisters);
             if (Data == null)
             {
                 m_ModbusCore.PortClose();

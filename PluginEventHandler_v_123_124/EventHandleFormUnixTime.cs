@@ -437,7 +437,7 @@ namespace PluginEventHandler_v_123_124
             DataRow TmpDataRow = m_KeyEventDataTable.Rows.Find(Key);
             // Find returns null for an unknown key; callers only get here after GetEventActivator
             // has confirmed that the key exists.
-            byte[] Buffer = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, (ushort)TmpDataRow["MTFctrAddr"], 1, 3);
+            byte[] Buffer = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, (ushort)TmpDataRow["MTFctrAddr"], 1, ModbusCore.ModbusFuncCode.ReadHoldingRegisters);
             if (Buffer == null)
             {
                 m_ModbusCore.PortClose();
@@ -466,7 +466,7 @@ namespace PluginEventHandler_v_123_124
             UInt32 Value = ModbusCore.BufferToUInt32(Buff);
             // m_CaliberFactor must be set by GetCaliberFactor for this record's key before this
             // call, because it is a field shared across records.
-            float f_value = ((float)Value) * m_CaliberFactor;
+            float f_value = Value * m_CaliberFactor;
             NumberFormatInfo provider = new NumberFormatInfo();
             provider.NumberDecimalSeparator = ".";
             return f_value.ToString("F2", provider);
@@ -699,7 +699,7 @@ namespace PluginEventHandler_v_123_124
             // Открываем порт
             if (!m_ModbusCore.PortOpen()) throw new DeviceCommunicationException("невозможно инициализировать связь");
             // Получение количества изменнений в регистре событий
-            byte[] Buffer = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, m_LastEventRegAddr, 1, 3);
+            byte[] Buffer = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, m_LastEventRegAddr, 1, ModbusCore.ModbusFuncCode.ReadHoldingRegisters);
             // A null buffer means the read failed; the port is closed before throwing, so the next
             // run can open it again.
             if (Buffer == null)
