@@ -216,7 +216,7 @@ namespace PluginRecReader01
                 if (m_AnalogChnlList[i].KkkkFactorAddr != 0)
                 {
                     //чтение калибровочного коэффициента Kkkk
-                    Buf = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, m_AnalogChnlList[i].KkkkFactorAddr, 1, 3);
+                    Buf = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, m_AnalogChnlList[i].KkkkFactorAddr, 1, ModbusCore.ModbusFuncCode.ReadHoldingRegisters);
                     //проверка на наличие ошибок чтения
                     if (Buf == null)
                     {
@@ -231,7 +231,7 @@ namespace PluginRecReader01
                 if (m_AnalogChnlList[i].KCFactorAddr != 0)
                 {
                     //чтение калибровочного коэффициента KC
-                    Buf = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, m_AnalogChnlList[i].KCFactorAddr, 1, 3);
+                    Buf = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, m_AnalogChnlList[i].KCFactorAddr, 1, ModbusCore.ModbusFuncCode.ReadHoldingRegisters);
                     //проверка на наличие ошибок чтения
                     if (Buf == null)
                     {
@@ -263,7 +263,7 @@ namespace PluginRecReader01
                 throw new DeviceCommunicationException("ошибка записи в регистр, адрес: "+m_DateAndTimeRequestRegAddr.ToString());
             }
             //чтение даты времени и индекса 
-            m_DateAndTimeData = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, m_DateAndTimeRequestRegAddr, 6, 3);
+            m_DateAndTimeData = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, m_DateAndTimeRequestRegAddr, 6, ModbusCore.ModbusFuncCode.ReadHoldingRegisters);
             //проверка на наличие ошибки
             if (m_DateAndTimeData == null)
                 {
@@ -413,27 +413,27 @@ namespace PluginRecReader01
                 //запись выборки аналоговых данных
                 for (int j = 0; j < m_AnalogChnlList.Count; j++)
                 {
-                    //младший байт
-                    byte temp1 = Buf[m_AnalogChnlList[j].ByteIndex];
                     //старший байт
-                    byte temp2 = Buf[m_AnalogChnlList[j].ByteIndex + 1];
+                    byte HighByte = Buf[m_AnalogChnlList[j].ByteIndex];
+                    //младший байт
+                    byte LowByte = Buf[m_AnalogChnlList[j].ByteIndex + 1];
                     //значение в канале
-                    short temp = (short)(temp1 * 256 + temp2);
+                    short DigitalVal = (short)(HighByte * 256 + LowByte);
 
-                    Sample += (temp).ToString() + ",";
+                    Sample += DigitalVal.ToString() + ",";
                 }
                 for (int j = 0; j < m_BinarChnlList.Count; j++)
                 {
-                    int temp = 1;
+                    int mask = 1;
                     // Bit positions above 7 never match a byte, so such a channel always writes 0.
-                    temp <<= m_BinarChnlList[j].BitIndex;
+                    mask <<= m_BinarChnlList[j].BitIndex;
 
-                    if ((temp & Buf[m_BinarChnlList[j].ByteIndex]) == 0)
+                    if ((mask & Buf[m_BinarChnlList[j].ByteIndex]) == 0)
                     {
                         Sample += "0,";
                     }
                     else
-                        if ((temp & Buf[m_BinarChnlList[j].ByteIndex]) > 0)
+                        if ((mask & Buf[m_BinarChnlList[j].ByteIndex]) > 0)
                         {
                             Sample += "1,";
                         }
@@ -506,16 +506,16 @@ namespace PluginRecReader01
                 // "analog" are skipped.
                 if (m_RecordChannelsXMLData.ChildNodes[i].Attributes["Type"].Value == "binar")
                 {
-                    BinarChannel tempctxt;
+                    BinarChannel ChnlData;
                     //чтение даннных из базы данных
                     try
                     {
-                        tempctxt.Index = int.Parse(m_RecordChannelsXMLData.ChildNodes[i].Attributes["Indx"].Value);
-                        tempctxt.ID_ASCII = m_RecordChannelsXMLData.ChildNodes[i].Attributes["ID"].Value;
-                        tempctxt.ByteIndex = int.Parse(m_RecordChannelsXMLData.ChildNodes[i].Attributes["ByteIndx"].Value);
-                        tempctxt.BitIndex = int.Parse(m_RecordChannelsXMLData.ChildNodes[i].Attributes["BitIndx"].Value);
-                        tempctxt.ID_Unicode = m_RecordChannelsXMLData.ChildNodes[i].Attributes["ID_U"].Value;
-                        tempctxt.NormalState = m_RecordChannelsXMLData.ChildNodes[i].Attributes["NormSt"].Value;
+                        ChnlData.Index = int.Parse(m_RecordChannelsXMLData.ChildNodes[i].Attributes["Indx"].Value);
+                        ChnlData.ID_ASCII = m_RecordChannelsXMLData.ChildNodes[i].Attributes["ID"].Value;
+                        ChnlData.ByteIndex = int.Parse(m_RecordChannelsXMLData.ChildNodes[i].Attributes["ByteIndx"].Value);
+                        ChnlData.BitIndex = int.Parse(m_RecordChannelsXMLData.ChildNodes[i].Attributes["BitIndx"].Value);
+                        ChnlData.ID_Unicode = m_RecordChannelsXMLData.ChildNodes[i].Attributes["ID_U"].Value;
+                        ChnlData.NormalState = m_RecordChannelsXMLData.ChildNodes[i].Attributes["NormSt"].Value;
                     }
                     catch
                     {
@@ -523,50 +523,50 @@ namespace PluginRecReader01
                         throw new DeviceCommunicationException("ошибка базы данных устройства, обратитесь к разработчику ПО");
                     }
                     //сохраение кнала в базе
-                    m_BinarChnlList.Add(tempctxt);
+                    m_BinarChnlList.Add(ChnlData);
                 }
                 if(m_RecordChannelsXMLData.ChildNodes[i].Attributes["Type"].Value=="analog")
                 {
-                    AnalogChannel tempctxt;
+                    AnalogChannel ChnlData;
                     //установка десятичной точки для чисел связанных с плавающей запятой
                     NumberFormatInfo nfi = new NumberFormatInfo();
                     nfi.NumberDecimalSeparator = ".";
                     //чтение данных из базы данных
                     try
                     {
-                        tempctxt.Index = int.Parse(m_RecordChannelsXMLData.ChildNodes[i].Attributes["Indx"].Value);
-                        tempctxt.ID_ASCII = m_RecordChannelsXMLData.ChildNodes[i].Attributes["ID"].Value;
-                        tempctxt.Component_ASCII = m_RecordChannelsXMLData.ChildNodes[i].Attributes["Component"].Value;
-                        tempctxt.Phase_ASCII = m_RecordChannelsXMLData.ChildNodes[i].Attributes["Phase"].Value;
-                        tempctxt.Unit_ASCII = m_RecordChannelsXMLData.ChildNodes[i].Attributes["Unit"].Value;
+                        ChnlData.Index = int.Parse(m_RecordChannelsXMLData.ChildNodes[i].Attributes["Indx"].Value);
+                        ChnlData.ID_ASCII = m_RecordChannelsXMLData.ChildNodes[i].Attributes["ID"].Value;
+                        ChnlData.Component_ASCII = m_RecordChannelsXMLData.ChildNodes[i].Attributes["Component"].Value;
+                        ChnlData.Phase_ASCII = m_RecordChannelsXMLData.ChildNodes[i].Attributes["Phase"].Value;
+                        ChnlData.Unit_ASCII = m_RecordChannelsXMLData.ChildNodes[i].Attributes["Unit"].Value;
 
                             if (m_RecordChannelsXMLData.ChildNodes[i].Attributes["AFctr"].Value != "")
-                                tempctxt.AFacktor = float.Parse(m_RecordChannelsXMLData.ChildNodes[i].Attributes["AFctr"].Value, nfi);
+                                ChnlData.AFacktor = float.Parse(m_RecordChannelsXMLData.ChildNodes[i].Attributes["AFctr"].Value, nfi);
                             else
-                                tempctxt.AFacktor = 1;
+                                ChnlData.AFacktor = 1;
                         
                             if (m_RecordChannelsXMLData.ChildNodes[i].Attributes["KkkAddr"].Value != "")
-                                tempctxt.KkkkFactorAddr = ushort.Parse(m_RecordChannelsXMLData.ChildNodes[i].Attributes["KkkAddr"].Value);
+                                ChnlData.KkkkFactorAddr = ushort.Parse(m_RecordChannelsXMLData.ChildNodes[i].Attributes["KkkAddr"].Value);
                             else
-                                tempctxt.KkkkFactorAddr = 0;
+                                ChnlData.KkkkFactorAddr = 0;
 
                             if (m_RecordChannelsXMLData.ChildNodes[i].Attributes["BFctr"].Value != "")
-                                tempctxt.BFacktor = ushort.Parse(m_RecordChannelsXMLData.ChildNodes[i].Attributes["BFctr"].Value);
+                                ChnlData.BFacktor = ushort.Parse(m_RecordChannelsXMLData.ChildNodes[i].Attributes["BFctr"].Value);
                             else
-                                tempctxt.BFacktor = 0;
+                                ChnlData.BFacktor = 0;
 
                             if (m_RecordChannelsXMLData.ChildNodes[i].Attributes["KCAddr"].Value != "")
-                                tempctxt.KCFactorAddr = ushort.Parse(m_RecordChannelsXMLData.ChildNodes[i].Attributes["KCAddr"].Value);
+                                ChnlData.KCFactorAddr = ushort.Parse(m_RecordChannelsXMLData.ChildNodes[i].Attributes["KCAddr"].Value);
                             else
-                                tempctxt.KCFactorAddr =0;
+                                ChnlData.KCFactorAddr =0;
                         
-                        tempctxt.skew = m_RecordChannelsXMLData.ChildNodes[i].Attributes["Skew"].Value;
-                        tempctxt.min = m_RecordChannelsXMLData.ChildNodes[i].Attributes["Min"].Value;
-                        tempctxt.max = m_RecordChannelsXMLData.ChildNodes[i].Attributes["Max"].Value;
-                        tempctxt.ByteIndex = int.Parse(m_RecordChannelsXMLData.ChildNodes[i].Attributes["ByteIndx"].Value);
-                        tempctxt.ID_Unicode = m_RecordChannelsXMLData.ChildNodes[i].Attributes["IDU"].Value;
-                        tempctxt.IDSlope_Unicode = m_RecordChannelsXMLData.ChildNodes[i].Attributes["SlopeU"].Value;
-                        tempctxt.Unit_Unicode = m_RecordChannelsXMLData.ChildNodes[i].Attributes["UnitU"].Value;
+                        ChnlData.skew = m_RecordChannelsXMLData.ChildNodes[i].Attributes["Skew"].Value;
+                        ChnlData.min = m_RecordChannelsXMLData.ChildNodes[i].Attributes["Min"].Value;
+                        ChnlData.max = m_RecordChannelsXMLData.ChildNodes[i].Attributes["Max"].Value;
+                        ChnlData.ByteIndex = int.Parse(m_RecordChannelsXMLData.ChildNodes[i].Attributes["ByteIndx"].Value);
+                        ChnlData.ID_Unicode = m_RecordChannelsXMLData.ChildNodes[i].Attributes["IDU"].Value;
+                        ChnlData.IDSlope_Unicode = m_RecordChannelsXMLData.ChildNodes[i].Attributes["SlopeU"].Value;
+                        ChnlData.Unit_Unicode = m_RecordChannelsXMLData.ChildNodes[i].Attributes["UnitU"].Value;
                     }
                     catch
                     {
@@ -574,7 +574,7 @@ namespace PluginRecReader01
                         throw new DeviceCommunicationException("ошибка базы данных устройства, обратитесь к разработчику ПО");
                     }
                     //запись канала в базу
-                    m_AnalogChnlList.Add(tempctxt);
+                    m_AnalogChnlList.Add(ChnlData);
                         
                 }
             }

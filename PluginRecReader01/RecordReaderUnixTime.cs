@@ -216,7 +216,7 @@ namespace PluginRecReader01
 
                 if (m_AnalogChnlList[i].KkkkFactorAddr != 0)
                 {
-                    RegContent = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, m_AnalogChnlList[i].KkkkFactorAddr, 1, 0x03);
+                    RegContent = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, m_AnalogChnlList[i].KkkkFactorAddr, 1, ModbusCore.ModbusFuncCode.ReadHoldingRegisters);
                     if (RegContent == null)
                     {
                         m_ModbusCore.PortClose();
@@ -228,7 +228,7 @@ namespace PluginRecReader01
 
                 if (m_AnalogChnlList[i].KCFactorAddr != 0)
                 {
-                    RegContent = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, m_AnalogChnlList[i].KCFactorAddr, 1, 0x03);
+                    RegContent = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, m_AnalogChnlList[i].KCFactorAddr, 1, ModbusCore.ModbusFuncCode.ReadHoldingRegisters);
                     if (RegContent == null)
                     {
                         m_ModbusCore.PortClose();
@@ -276,8 +276,8 @@ namespace PluginRecReader01
             }
 
 
-            byte[] TimeStampAddr = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, m_DateAndTimeRequestRegAddr, Count, 0x03);
-            if (TimeStampAddr == null)
+            byte[] TimeStampReply = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, m_DateAndTimeRequestRegAddr, Count, ModbusCore.ModbusFuncCode.ReadHoldingRegisters);
+            if (TimeStampReply == null)
             {
                 m_ModbusCore.PortClose();
                 throw new DeviceCommunicationException("ошибка чтения из регистра, адрес: " + m_DateAndTimeRequestRegAddr.ToString());
@@ -285,20 +285,20 @@ namespace PluginRecReader01
 
 
 
-            byte[] TimeStampAddress = new byte[2];    
-            TimeStampAddress[0] = TimeStampAddr[0];
-            TimeStampAddress[1] = TimeStampAddr[1];
+            byte[] RecordIndexBytes = new byte[2];    
+            RecordIndexBytes[0] = TimeStampReply[0];
+            RecordIndexBytes[1] = TimeStampReply[1];
 
             // Registers arrive as 16 bytes; the first two echo the record index and the last two
             // are dropped, leaving 12 bytes, of which the time uses the first ten.
-            byte[] DateTimeStamp = new byte[TimeStampAddr.Length - 4];
+            byte[] DateTimeStamp = new byte[TimeStampReply.Length - 4];
             for (int i = 0; i < DateTimeStamp.Length; i++)
             {
-                DateTimeStamp[i] = TimeStampAddr[i + 2];
+                DateTimeStamp[i] = TimeStampReply[i + 2];
             }
 
-            ushort TimeStampValue = ModbusCore.BufferToUInt16(TimeStampAddress);
-            if (TimeStampValue != RecordIndex)
+            ushort EchoedIndex = ModbusCore.BufferToUInt16(RecordIndexBytes);
+            if (EchoedIndex != RecordIndex)
             {
                 // The device answered for a different record than the one requested.
                 m_ModbusCore.PortClose();
@@ -316,8 +316,8 @@ namespace PluginRecReader01
             {
                 CultureInfo ci = CultureInfo.InvariantCulture;
                 DateTime RecStart = new DateTime(1970, 1, 1, 0, 0, 0);
-                RecStart = RecStart.AddSeconds((double)TimeInSec);
-                RecStart = RecStart.AddMilliseconds((double)TimeInMiliseconds);
+                RecStart = RecStart.AddSeconds(TimeInSec);
+                RecStart = RecStart.AddMilliseconds(TimeInMiliseconds);
 
                 // Stamps in or before the year 2000 are treated as an empty slot and shown as
                 // "time not given" instead of a date.
@@ -329,7 +329,7 @@ namespace PluginRecReader01
                     // The start time is derived by stepping back from the stored stamp by the
                     // record length at 3.33 ms per paragraph. Example: 10 pages of 12 paragraphs
                     // give 120 * 3.33 = 399.6 ms before the stamp.
-                    RecStart = RecStart = RecStart.AddMilliseconds(-(m_PageCount * m_ParagraphCount * 3.33));
+                    RecStart = RecStart.AddMilliseconds(-(m_PageCount * m_ParagraphCount * 3.33));
                     m_DateTimeStart = RecStart;                                        
 
                     m_DateAndTimeValue = RecStart.ToString("dd/MM/yy,HH:mm:ss", ci) + "." + RecStart.Millisecond.ToString("000");
@@ -347,17 +347,17 @@ namespace PluginRecReader01
             }
             
 
-            byte[] TransultAddrAddress = new byte[2];
+            byte[] ActivatorKeyBytes = new byte[2];
             // Bytes 12 and 13 of the raw reply, after the time's seconds and milliseconds, carry
             // the trigger key, looked up in the event table loaded from the device description; an
             // unknown key shows as "no record", which the grid then uses to disable reading that row.
-            TransultAddrAddress[0] = TimeStampAddr[12];
-            TransultAddrAddress[1] = TimeStampAddr[13];
+            ActivatorKeyBytes[0] = TimeStampReply[12];
+            ActivatorKeyBytes[1] = TimeStampReply[13];
 
 
-            ushort TransultAddr = ModbusCore.BufferToUInt16(TransultAddrAddress);
-            if (m_EventActivatorCollection.ContainsKey(TransultAddr))
-                m_RecordActivator = m_EventActivatorCollection[TransultAddr];
+            ushort ActivatorKey = ModbusCore.BufferToUInt16(ActivatorKeyBytes);
+            if (m_EventActivatorCollection.ContainsKey(ActivatorKey))
+                m_RecordActivator = m_EventActivatorCollection[ActivatorKey];
             else
                 m_RecordActivator = "запись отсутствует";
            
