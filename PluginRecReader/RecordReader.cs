@@ -144,14 +144,14 @@ namespace PluginRecReader
             for (int i = 0; i < m_CaliberFactrors.Length; i++)
             {
                 float KkkkFactor = 1;
-                float KСFactor = 1;
+                float KCFactor = 1;
                 byte[] SetBuffer;
 
                 // An address of 0 means the channel has no factor register, and the factor stays
                 // 1.
                 if (m_AnalogChnlList[i].KkkkFactorAddr != 0)
                 {
-                    SetBuffer = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, m_AnalogChnlList[i].KkkkFactorAddr, 1, 3); //чтение Kkkk
+                    SetBuffer = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, m_AnalogChnlList[i].KkkkFactorAddr, 1, ModbusCore.ModbusFuncCode.ReadHoldingRegisters); //чтение Kkkk
                     if (SetBuffer == null)
                     { m_ModbusCore.PortClose(); throw new DeviceCommunicationException("ошибка чтения значения из регистра, адрес: " + m_AnalogChnlList[i].KkkkFactorAddr.ToString()); }
 
@@ -160,15 +160,15 @@ namespace PluginRecReader
 
                 if (m_AnalogChnlList[i].KCFactorAddr != 0)
                 {
-                    SetBuffer = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, m_AnalogChnlList[i].KCFactorAddr, 1, 3); //чтение KС
+                    SetBuffer = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, m_AnalogChnlList[i].KCFactorAddr, 1, ModbusCore.ModbusFuncCode.ReadHoldingRegisters); //чтение KС
                     if (SetBuffer == null)
                     { m_ModbusCore.PortClose(); throw new DeviceCommunicationException("ошибка чтения значения из регистра, адрес: " + m_AnalogChnlList[i].KCFactorAddr.ToString()); }
 
-                    KСFactor = m_ModbusCore.BufferToHi_0Lo(SetBuffer); //присвоение полученный величины
+                    KCFactor = m_ModbusCore.BufferToHi_0Lo(SetBuffer); //присвоение полученный величины
                 }
 
                 // Example: an A factor of 0.5 with register factors of 2 and 3 gives 3.
-                m_CaliberFactrors[i] = m_AnalogChnlList[i].AFacktor * KkkkFactor * KСFactor;
+                m_CaliberFactrors[i] = m_AnalogChnlList[i].AFacktor * KkkkFactor * KCFactor;
             }
         }
         
@@ -176,7 +176,7 @@ namespace PluginRecReader
         {
             //чтение даты и времени записи
             ushort RecDataAddress = (ushort)(m_DateAndTimeRequestRegAddr + RecordIndex * 3);
-            byte[] ResponceBuffer = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, RecDataAddress, 3, 3); //прочитать три регистра
+            byte[] ResponceBuffer = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddress, RecDataAddress, 3, ModbusCore.ModbusFuncCode.ReadHoldingRegisters); //прочитать три регистра
             if (ResponceBuffer == null)
             { m_ModbusCore.PortClose(); throw new DeviceCommunicationException("ошибка чтения из регистра, адрес: " + RecDataAddress.ToString()); }
 
@@ -283,22 +283,22 @@ namespace PluginRecReader
                     byte LoByte = SampledData[m_AnalogChnlList[j].ByteIndex + 1];
                     // Each analog value is two bytes, high byte first, read as a signed 16-bit
                     // value. The bytes FF FE give -2.
-                    short Factor = (short)(HiByte * 256 + LoByte);
-                    StrOut += Factor.ToString() + ",";
+                    short DigitalVal = (short)(HiByte * 256 + LoByte);
+                    StrOut += DigitalVal.ToString() + ",";
                 }
 
                 for (int j = 0; j < m_BinarChnlList.Count; j++)
                 {
                     // BitIndex selects one bit within the byte at ByteIndex. Bit 3 gives the mask
                     // 8.
-                    int BIndex = 1 << m_BinarChnlList[j].BitIndex;
-                    if ((BIndex & SampledData[m_BinarChnlList[j].ByteIndex]) == 0)
+                    int mask = 1 << m_BinarChnlList[j].BitIndex;
+                    if ((mask & SampledData[m_BinarChnlList[j].ByteIndex]) == 0)
                     {
                         StrOut += "0,";
                     }
                     else
                     {
-                        if ((BIndex & SampledData[m_BinarChnlList[j].ByteIndex]) > 0)
+                        if ((mask & SampledData[m_BinarChnlList[j].ByteIndex]) > 0)
                         {
                             StrOut += "1,";
                         }
