@@ -74,8 +74,8 @@ namespace PluginRecReader14x {
             PtBeforeEv = ModbusCore.BytesToUInt16( AttrStream[FieldInd.PtBeforeEv], AttrStream[FieldInd.PtBeforeEv + 1] );
             TrigSig = ModbusCore.BytesToUInt16( AttrStream[FieldInd.TrigSig], AttrStream[FieldInd.TrigSig + 1] );
             int Pos = FieldInd.UnixT;
-            // The first four bytes form the upper 32 bits of the 64-bit time; line 71 shifts them
-            // by 32.
+            // The first four bytes form the upper 32 bits of the 64-bit time; the shift below
+            // moves them up by 32.
             UnixT = ModbusCore.UInt16ToUInt32( ModbusCore.BytesToUInt16( AttrStream[Pos], AttrStream[Pos + 1] ), ModbusCore.BytesToUInt16( AttrStream[Pos+2], AttrStream[Pos+3] ) );
             Pos += UINT32_SIZE;
             UInt32 LowPartUnixT = ModbusCore.UInt16ToUInt32( ModbusCore.BytesToUInt16( AttrStream[Pos], AttrStream[Pos + 1] ), ModbusCore.BytesToUInt16( AttrStream[Pos + 2], AttrStream[Pos + 3] ) );

@@ -145,23 +145,23 @@ namespace PluginRecReader14x
                 Byte[] buffer;
                 if (this.m_AnalogChnlList[I].KkkkFactorAddr != 0)
                 {
-                    buffer = this.m_ModbusCore.ReadHoldingRegisters(this.m_SlaveAddress, this.m_AnalogChnlList[I].KkkkFactorAddr, 1, 3);
+                    buffer = this.m_ModbusCore.ReadHoldingRegisters(this.m_SlaveAddress, this.m_AnalogChnlList[I].KkkkFactorAddr, 1, ModbusCore.ModbusFuncCode.ReadHoldingRegisters);
                     if (buffer == null)
                     {
                         this.m_ModbusCore.PortClose();
                         throw new ModbusCoreNS.DeviceCommunicationException("ошибка чтения значения из регистра, адрес: " + this.m_AnalogChnlList[I].KkkkFactorAddr);
                     }
-                    kk = (float)ModbusCore.BufferToUInt16(buffer) / 1000.0f;
+                    kk = ModbusCore.BufferToUInt16(buffer) / 1000.0f;
                 }
                 if (this.m_AnalogChnlList[I].KCFactorAddr != 0)
                 {
-                    buffer = this.m_ModbusCore.ReadHoldingRegisters(this.m_SlaveAddress, this.m_AnalogChnlList[I].KCFactorAddr, 1, 3);
+                    buffer = this.m_ModbusCore.ReadHoldingRegisters(this.m_SlaveAddress, this.m_AnalogChnlList[I].KCFactorAddr, 1, ModbusCore.ModbusFuncCode.ReadHoldingRegisters);
                     if (buffer == null)
                     {
                         this.m_ModbusCore.PortClose();
                         throw new ModbusCoreNS.DeviceCommunicationException("ошибка чтения значения из регистра, адрес: " + this.m_AnalogChnlList[I].KCFactorAddr);
                     }
-                    kc = (float)this.m_ModbusCore.BufferToHi_0Lo(buffer);
+                    kc = this.m_ModbusCore.BufferToHi_0Lo(buffer);
                 }
                 this.m_CaliberFactrors[I] = this.m_AnalogChnlList[I].AFacktor * kk * kc;
             }
@@ -205,7 +205,7 @@ namespace PluginRecReader14x
             // the sixth bad read raises an error instead of looping forever.
             for (int i = 0; ; i++)
             {
-                buffer = this.m_ModbusCore.ReadHoldingRegisters(this.m_SlaveAddress, this.m_RecAttrSetAddr, attributesSize, 3);
+                buffer = this.m_ModbusCore.ReadHoldingRegisters(this.m_SlaveAddress, this.m_RecAttrSetAddr, attributesSize, ModbusCore.ModbusFuncCode.ReadHoldingRegisters);
                 if (buffer == null)
                 {
                     this.m_ModbusCore.PortClose();
@@ -230,7 +230,7 @@ namespace PluginRecReader14x
             {
                 // One sample lasts 20 ms * Decim / 32; with Decim = 32 that is 20 ms, with Decim =
                 // 1 it is 0.625 ms (1600 samples per second before decimation).
-                double TimeFromStartOfRecord = 20 * ((double)tempRec.Decim / 32);
+                double TimeFromStartOfRecord = 20 * ((double)tempRec.Decim / OscStatistics.BASE_SAMPLES_PER_PERIOD);
                 CultureInfo ci = CultureInfo.InvariantCulture;
                 DateTime dt = new DateTime(1970, 1, 1, 0, 0, 0);
                 dt = dt.AddSeconds(tempRec.UnixT);
@@ -330,7 +330,7 @@ namespace PluginRecReader14x
                 // CreateDATFile found, so CreateDATFile must run first on the same record.
                 WriteIntoTranslitAndDirectStreams(swTranslit, swDir, SampleFrequency + "," + rectemp.ValidSamplesNum);
                 CultureInfo ci = CultureInfo.InvariantCulture;
-                double TimeFromStartOfRecord = 20 * ((double)rectemp.Decim / 32);
+                double TimeFromStartOfRecord = 20 * ((double)rectemp.Decim / OscStatistics.BASE_SAMPLES_PER_PERIOD);
                 DateTime dt = new DateTime(1970, 1, 1, 0, 0, 0);
                 dt = dt.AddSeconds(rectemp.UnixT);
                 dt = dt.AddMilliseconds(rectemp.Ms);
@@ -370,7 +370,7 @@ namespace PluginRecReader14x
             Int32 RecordIndex = this.m_ReadRecordIndex;
             OscRecord rectemp = this.m_RecAr[RecordIndex - 1];
             Int32 PtPerRec = this.m_OscStat.PtPerRec;
-            double TimeFromStartOfRecord = 20 * ((double)rectemp.Decim / 32);
+            double TimeFromStartOfRecord = 20 * ((double)rectemp.Decim / OscStatistics.BASE_SAMPLES_PER_PERIOD);
             int StartIndex = 0;
             int FinishIndex = PtPerRec - 1;
 
@@ -780,12 +780,12 @@ namespace PluginRecReader14x
 
             // The stored time is kept so a later re-read of the attributes can show whether the
             // device overwrote this record.
-            UInt64 tempMSs = rectemp.UnixT;
+            UInt64 StoredUnixT = rectemp.UnixT;
             ReadFromDevRecordAttr((UInt16)RecordIndex);
             rectemp = this.m_RecAr[RecordIndex - 1];
             // A changed time means the slot now holds a different record; the list is refreshed
             // and the download stops.
-            if (rectemp.UnixT != tempMSs)
+            if (rectemp.UnixT != StoredUnixT)
             {
                 this.AddLogMessage("TimeMismatch on start");
                 this.m_ReaderForm.Invoke(new MethodInvoker(this.ReadRecordsList));
@@ -873,12 +873,12 @@ namespace PluginRecReader14x
             this.InitRecReader();
             this.m_ModbusCore = (ModbusCore)parameters[0];
             m_SlaveAddress = (Byte)parameters[1];
-            XmlNode xdvpm = (XmlNode)parameters[2];
+            XmlNode XMLData = (XmlNode)parameters[2];
             m_CallerDoc = (Document)parameters[3];
             m_SynchSigDB = m_CallerDoc.m_LogSigDB;
-            this.m_RecordPropertiesXMLData = xdvpm.ChildNodes[0];
+            this.m_RecordPropertiesXMLData = XMLData.ChildNodes[0];
             RetrieveRecordProperties();
-            this.m_RecordChannelsXMLData = xdvpm.ChildNodes[1];
+            this.m_RecordChannelsXMLData = XMLData.ChildNodes[1];
             RetrieveChannelsProperties();
             this.m_ReaderForm.m_progressBar.Minimum = 0;
             if (!this.m_ModbusCore.PortOpen())
