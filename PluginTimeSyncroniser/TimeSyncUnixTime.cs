@@ -87,8 +87,8 @@ namespace PluginTimeSyncroniser
             bool bRes = m_ModbusCore.PresetMultipleRegisters(
                 m_SlaveAddr,
                 m_RegAddr,
-                (ushort)4,
-                (byte)8,
+                4,
+                8,
                 buf);
 
             if (!bRes)
