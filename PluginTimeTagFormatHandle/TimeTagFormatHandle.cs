@@ -142,8 +142,8 @@ namespace PluginTimeTagFormatHandle
             // The byte length is halved to get the register count. For example, Fpar1 = 8 writes 4
             // registers. An odd length drops the last byte from the register count, though the
             // byte count still includes it.
-            UInt16 pars = (UInt16)(m_DataRespLength/2);
-            if (m_ModbusCore.PresetMultipleRegisters(m_SlaveAddr, m_RegAddr, pars, (byte)m_DataRespLength, TimeSetupValue) == false)
+            UInt16 RegCount = (UInt16)(m_DataRespLength/2);
+            if (m_ModbusCore.PresetMultipleRegisters(m_SlaveAddr, m_RegAddr, RegCount, (byte)m_DataRespLength, TimeSetupValue) == false)
             {
                 m_ModbusCore.PortClose();
                 throw new DeviceCommunicationException("невозможно установить время устройства, ошибка записи значения в регистр, адрес: " + m_RegAddr.ToString());

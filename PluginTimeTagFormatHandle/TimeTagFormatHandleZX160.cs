@@ -140,8 +140,8 @@ namespace PluginTimeTagFormatHandle
             TimeSetupValue[m_ByteSecondPos] = TimeSetupSecondByte;
             // The byte length is converted to a register count. For example, 6 bytes is 3
             // registers.
-            UInt16 pars = (UInt16)(m_DataRespLength / 2);
-            if (m_ModbusCore.PresetMultipleRegisters(m_SlaveAddr, m_RegAddr, pars, (byte)m_DataRespLength, TimeSetupValue) == false)
+            UInt16 RegCount = (UInt16)(m_DataRespLength / 2);
+            if (m_ModbusCore.PresetMultipleRegisters(m_SlaveAddr, m_RegAddr, RegCount, (byte)m_DataRespLength, TimeSetupValue) == false)
             {
                 m_ModbusCore.PortClose();
                 throw new DeviceCommunicationException("невозможно установить время устройства, ошибка записи значения в регистр, адрес: " + m_RegAddr.ToString());
