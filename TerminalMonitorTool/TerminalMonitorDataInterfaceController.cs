@@ -71,7 +71,7 @@ namespace TerminalMonitorTool
             // false otherwise. Signals occupy slots 1..SignalCount, so the array is one longer
             // than the count.
             bool[] BolStateTable = new bool[SignalCount + 1];
-            byte[] BufSignalStateTable = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddr, RegisterAddr, (ushort)1, 3);
+            byte[] BufSignalStateTable = m_ModbusCore.ReadHoldingRegisters(m_SlaveAddr, RegisterAddr, 1, ModbusCore.ModbusFuncCode.ReadHoldingRegisters);
 
             if (BufSignalStateTable != null)
             {
