@@ -72,8 +72,7 @@ namespace TerminalMonitorTool_v_05
                 {
                     // The command key from this element is sent as the value of every named
                     // command, so the last such element read wins.
-                    System.Xml.XmlNode ch = XMLTable.FirstChild.ChildNodes[i];
-                    ComKey = (ushort)Ut.ParseInt32_Allow0x(ch.Attributes["ComandKey"].Value);
+                    ComKey = (ushort)Ut.ParseInt32_Allow0x(child.Attributes["ComandKey"].Value);
                 }
             }
         }
@@ -136,7 +135,7 @@ namespace TerminalMonitorTool_v_05
                     // all signals false instead of propagating.
                     try
                     {
-                        bool[] LogSigVals = m_LogSigDB.GetLogSigRangeVals(m_LogSigDevI, m_ModbusCore, m_SlaveAddr, (int)m_RegAddrList[index], m_SignalTableLengthList[index]);
+                        bool[] LogSigVals = m_LogSigDB.GetLogSigRangeVals(m_LogSigDevI, m_ModbusCore, m_SlaveAddr, m_RegAddrList[index], m_SignalTableLengthList[index]);
                         LogSigVals.CopyTo(Table, 1);
                         Table[0] = true;
                     }
