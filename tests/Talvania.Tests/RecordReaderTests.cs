@@ -59,7 +59,7 @@ namespace Talvania.Tests
             return System.IO.File.ReadAllLines(Path.Combine(m_Folder, "record" + extension), System.Text.Encoding.GetEncoding(1251));
         }
 
-        // The samples of record 1 (008 and 009 layout): Ia = 100k - 300, Ua = 1000 + k, inputs bit 0 and bit 3 of k.
+        // The samples of record 1 (PluginRecReader01 and PluginRecReader layout): Ia = 100k - 300, Ua = 1000 + k, inputs bit 0 and bit 3 of k.
         private static readonly string[] s_Samples1 = Enumerable.Range(0, 8).Select(k =>
             (k + 1) + "," + (k * 0.833f).ToString(new System.Globalization.NumberFormatInfo { NumberDecimalSeparator = "." }) + "," + (100 * k - 300) + "," + (1000 + k) + "," + (k & 1) + "," + ((k >> 3) & 1)).ToArray();
 
